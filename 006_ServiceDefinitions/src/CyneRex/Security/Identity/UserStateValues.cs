@@ -1,0 +1,12 @@
+namespace CyneRex.Security.Identity
+{
+    /// <summary>
+    /// Working state, reached through PunchOperation.
+    /// </summary>
+    public enum UserStateValues
+    {
+        OutOfOffice,
+        Working,
+        Paused
+    }
+}
