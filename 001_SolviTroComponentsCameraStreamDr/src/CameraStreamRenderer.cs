@@ -12,7 +12,7 @@ using Android.Views;
 using Android.Widget;
 using SolviTro.Components.CameraStream.Controls;
 using SolviTro.Components.CameraStream.Droid.Extensions;
-using FastAndroidCamera;
+using ApxLabs.FastAndroidCamera;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using Application = Android.App.Application;
@@ -23,6 +23,8 @@ using Parameters = Android.Hardware.Camera.Parameters;
 using Size = Xamarin.Forms.Size;
 using SurfaceOrientation = Android.Views.SurfaceOrientation;
 using Trace = System.Diagnostics.Trace;
+
+[assembly: ExportRenderer(typeof(CameraStreamView), typeof(SolviTro.Components.CameraStream.Droid.CameraStreamRenderer))]
 
 namespace SolviTro.Components.CameraStream.Droid
 {

@@ -56,6 +56,7 @@ namespace MiriNex.Views
         protected override void OnAppearing()
         {
             base.OnAppearing();
+            Model?.OnAppearing();
 
             // The flag makes acquiring idempotent: a second OnAppearing with no OnDisappearing in
             // between takes no new lock.
@@ -70,6 +71,7 @@ namespace MiriNex.Views
         protected override void OnDisappearing()
         {
             base.OnDisappearing();
+            Model?.OnDisappearing();
 
             if (Interlocked.Exchange(ref this.Appeared, 0) == 1)
             {
