@@ -94,7 +94,7 @@ namespace CyneRex.Server
             public T? results { get; set; }
         }
 
-        public async Task Request<TReq>(string methodName, TReq parameters, string? bearer, Action<JsonSerializerSettings>? settingsConfigurator = null)
+        public async Task Request<TReq>(string methodName, TReq parameters, string? bearer = null, Action<JsonSerializerSettings>? settingsConfigurator = null)
             where TReq : class
         {
             // A configurator gets a fresh copy of the defaults, so the shared static settings are
@@ -108,7 +108,7 @@ namespace CyneRex.Server
             return;
         }
 
-        public async Task<TResp> Request<TReq, TResp>(string methodName, TReq parameters, string? bearer, Action<JsonSerializerSettings>? settingsConfigurator = null)
+        public async Task<TResp> Request<TReq, TResp>(string methodName, TReq parameters = null, string? bearer = null, Action<JsonSerializerSettings>? settingsConfigurator = null)
             where TReq : class
             where TResp : class
         {
@@ -133,7 +133,7 @@ namespace CyneRex.Server
             return;
         }
 
-        public async Task<TResp> Request<TResp>(IRequestMessage parameters, string? bearer, Action<JsonSerializerSettings>? settingsConfigurator = null)
+        public async Task<TResp> Request<TResp>(IRequestMessage parameters, string? bearer = null, Action<JsonSerializerSettings>? settingsConfigurator = null)
             where TResp : class
         {
             var settings = settingsConfigurator != null ? BuildDefaultSerializationSettings().Apply(s => settingsConfigurator(s)) : SerializationSettings;

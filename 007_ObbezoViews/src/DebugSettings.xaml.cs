@@ -114,7 +114,7 @@ namespace Obbezo.Views
 				Preferences.Set(DebugSettingsKey, settings.Serialize());
 			}
 			else
-				Preferences.Clear(DebugSettingsKey);
+				Preferences.Remove(DebugSettingsKey);
 
 			// The page must have been pushed modally. It closes only after both URLs parse.
 			await Navigation.PopModalAsync();

@@ -39,7 +39,7 @@ namespace Obbezo.Components.QRScanner.ViewModels
                     OnAfterUpdate = OnAfterUpdate,
                     Load = ()=>Preferences.Get("SiteData",default(string)),
                     Save = (string data)=>Preferences.Set("SiteData",data),
-                    Invalidate = ()=>Preferences.Clear("SiteData")
+                    Invalidate = ()=>Preferences.Remove("SiteData")
                 }
             );
             

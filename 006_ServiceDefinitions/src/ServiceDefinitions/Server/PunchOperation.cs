@@ -5,9 +5,11 @@ namespace ServiceDefinitions.Server
     /// </summary>
     public enum PunchOperation
     {
-        Start = 1,
-        Pause = 2,
-        Resume = 3,
-        End = 4
+        Entering = 1,
+        Leaving = 2,
+        Punching = 3,
+        Relieving = 4,
+        Entrance = Entering,
+        Exit = Leaving
     }
 }

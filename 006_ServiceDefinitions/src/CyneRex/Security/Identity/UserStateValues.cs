@@ -5,8 +5,8 @@ namespace CyneRex.Security.Identity
     /// </summary>
     public enum UserStateValues
     {
-        OutOfOffice,
-        Working,
-        Paused
+        Unknown,
+        Entered,
+        Left
     }
 }

@@ -1,0 +1,10 @@
+namespace CyneRex.Server
+{
+    /// <summary>
+    /// Error codes the server sends in Error_code, by name.
+    /// </summary>
+    public enum ObbezoErrors
+    {
+        WRONG_DATASET
+    }
+}

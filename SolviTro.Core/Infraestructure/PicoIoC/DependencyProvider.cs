@@ -1,0 +1,42 @@
+using System;
+using System.Collections.Concurrent;
+
+namespace SolviTro.Core.Infraestructure.PicoIoC
+{
+    /// <summary>
+    /// One service per type. A factory runs once, on the first Resolve, and its result is kept.
+    /// </summary>
+    public class DependencyProvider
+    {
+        private readonly ConcurrentDictionary<Type, Lazy<object>> services = new ConcurrentDictionary<Type, Lazy<object>>();
+
+        public static DependencyProvider Current { get; } = new DependencyProvider();
+
+        /// <summary>
+        /// Hands each initializer the current provider, in order; a later registration of a type
+        /// replaces an earlier one.
+        /// </summary>
+        public static void Initialize(params IDependencyInitializer[] initializers)
+        {
+            foreach (var initializer in initializers)
+            {
+                initializer.AddDependencies(Current);
+            }
+        }
+
+        public void Register<T>(T instance) where T : class
+            => this.services[typeof(T)] = new Lazy<object>(instance);
+
+        public void Register<T>(Func<T> factory) where T : class
+            => this.services[typeof(T)] = new Lazy<object>(() => factory());
+
+        public T Resolve<T>() where T : class
+            => this.TryResolve(typeof(T), out var service) ? (T)service : throw new InvalidOperationException($"No service registered for {typeof(T).FullName}.");
+
+        public bool TryResolve(Type type, out object service)
+        {
+            service = this.services.TryGetValue(type, out var lazy) ? lazy.Value : null;
+            return service != null;
+        }
+    }
+}
