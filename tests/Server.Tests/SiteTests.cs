@@ -1,0 +1,67 @@
+using CyneRex.Security.Identity;
+using CyneRex.Server;
+using ServiceDefinitions.Server;
+using System;
+using System.Linq;
+using System.Threading.Tasks;
+using Xunit;
+
+namespace Server.Tests
+{
+    public class SiteTests : StubServerTest
+    {
+        [Fact]
+        public async Task Role1SiteDetailsAndAccessLogWithLeavingConfirmation()
+        {
+            var kiosk = await Login<IRole1User>("kiosco.qr", "qr1234");
+            var site = await kiosk.GetSiteDetails();
+            Assert.Equal(("S1", "Obra Calle Mayor 12", 2, 4), (site.SiteId, site.texto_menu, site.Groups.Count, site.Users.Length));
+            var request = new LogUserAccessRequest(site.UserForCod("Q1002"));
+
+            async Task<(uint, bool)> Send(int? confirmation)
+            {
+                request.ConfirmationInfo = confirmation;
+                var response = await kiosk.LogUserAccess(request);
+                Assert.Equal("Q1002", response.cod);
+                return (response.direccion_lectura, response.ConfirmationRequested);
+            }
+            Assert.Equal((1u, false), await Send(null));
+            Assert.Equal((2u, true), await Send(null));
+            Assert.Equal((1u, false), await Send(2));
+            Assert.Equal((2u, true), await Send(null));
+            Assert.Equal((2u, false), await Send(1));
+            Assert.Equal((1u, false), await Send(null));
+        }
+
+        [Fact]
+        public async Task RegisteredPictureIsRecognized()
+        {
+            var kiosk = await Login<IRole1User>("kiosco.rek", "rek1234");
+            var site = await kiosk.GetSiteDetails();
+            var picture = Enumerable.Range(0, 300).Select(i => (byte)i).ToArray();
+            await kiosk.RegisterUserPicture("R2001", picture);
+
+            var response = await kiosk.RecognizeUser(new RecognizeUserArguments(site.SiteId, picture));
+            Assert.Equal(("R2001", 1u), (response.cod, response.direccion_lectura));
+            var unknown = await Assert.ThrowsAsync<ServiceException>(() => kiosk.RecognizeUser(new RecognizeUserArguments(site.SiteId, picture.Reverse().ToArray())));
+            Assert.Equal("FACE_NOT_RECOGNIZED", unknown.ErrorCode);
+        }
+
+        [Fact]
+        public async Task Role0SiteListDetailsWithIncrementalMergeAndPunch()
+        {
+            var user = await Login<IRole0User>("control.obras", "obras1234");
+            Assert.Equal(new[] { "S1", "S2" }, (await user.GetCompanyList()).Select(s => s.Key));
+            Assert.Equal("S2", (await user.Server.GetSiteList(user, "polígono")).Single().Key);
+            Assert.True((await user.GetSiteDetails("S2", null)).FacialRecognition);
+
+            var full = await user.GetSiteDetails("S1", null);
+            await user.Punch(new SiteAccessReportArguments { SiteDetails = full, Timestamp = DateTime.Now, Access = full.VerifyAccessForQR("Q1003", false) });
+            var merged = await user.GetSiteDetails("S1", full);
+            Assert.Equal(full.FullUpdateTimestamp, merged.FullUpdateTimestamp);
+            Assert.Equal(4, merged.Users.Length);
+            Assert.NotNull(merged.UserForCod("Q1003")["f_ult_lec"]);
+            Assert.DoesNotContain("f_ult_lec", merged.UserForCod("Q1001").Keys);
+        }
+    }
+}
