@@ -43,11 +43,18 @@ namespace Obbezo.Views
 		#region public methods
 		public static void Apply()
 		{
+			var settings = Preferences.Get(DebugSettingsKey, default(string))?.DeserializeAs<Settings>();
+
+			if (settings == null)
+				return;
+
+			ServerConfiguration.Current.OverrideServiceUri = settings.ServiceUrl;
+			ServerConfiguration.Current.OverrideWebSocketUri = settings.WebSocketUrl;
 		}
 
 		public static Task Configure(INavigation navigation)
 		{
-			return Task.CompletedTask;
+			return navigation.PushModalAsync(new DebugSettings());
 		}
    #endregion
 
