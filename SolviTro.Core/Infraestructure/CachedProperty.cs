@@ -7,7 +7,8 @@ namespace SolviTro.Core.Infraestructure
     /// <summary>
     /// A value refreshed by a factory once its life time has passed, kept as JSON text through
     /// the Load/Save/Invalidate of its details. A value loaded from storage counts as expired, and
-    /// so does one the factory handed back unchanged (e.g. offline), so the next call tries again.
+    /// so does one the factory handed back unchanged (e.g. offline) or could not replace (null), so
+    /// the next call tries again.
     /// </summary>
     public class CachedProperty<T>
     {
@@ -88,24 +89,19 @@ namespace SolviTro.Core.Infraestructure
         {
             var current = this.LastKnownValue;
             var result = await this.details.DataFactory(current, current == null);
-            if (!Equals(result, current))
+            // A factory with nothing new (null after a failure, or the current value) keeps the
+            // last known value.
+            if (result != null && !Equals(result, current))
             {
                 lock (this.valueLock)
                 {
                     this.value = result;
                     this.updatedUtc = DateTime.UtcNow;
                 }
-                if (result == null)
-                {
-                    this.details.Invalidate?.Invoke();
-                }
-                else
-                {
-                    this.details.Save?.Invoke(result.Serialize());
-                }
+                this.details.Save?.Invoke(result.Serialize());
             }
             this.details.OnAfterUpdate?.Invoke();
-            return result;
+            return result ?? current;
         }
 
         private T LoadValue()

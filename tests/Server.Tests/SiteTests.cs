@@ -15,7 +15,7 @@ namespace Server.Tests
         {
             var kiosk = await Login<IRole1User>("kiosco.qr", "qr1234");
             var site = await kiosk.GetSiteDetails();
-            Assert.Equal(("S1", "Obra Calle Mayor 12", 2, 4), (site.SiteId, site.texto_menu, site.Groups.Count, site.Users.Length));
+            Assert.Equal(("S1", "Obra Calle Mayor 12", 2, 5), (site.SiteId, site.texto_menu, site.Groups.Count, site.Users.Length));
             var request = new LogUserAccessRequest(site.UserForCod("Q1002"));
 
             async Task<(uint, bool)> Send(int? confirmation)

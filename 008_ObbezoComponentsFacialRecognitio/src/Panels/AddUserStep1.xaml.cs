@@ -7,7 +7,6 @@ using Xamarin.Forms.Xaml;
 namespace Obbezo.Components.FacialRecognition.Panels;
 
 [XamlCompilation(XamlCompilationOptions.Compile)]
-[XamlFilePath("Panels\\AddUserStep1.xaml")]
 public partial class AddUserStep1 : ContentView
 {
 	public ICommand Continue { get; }

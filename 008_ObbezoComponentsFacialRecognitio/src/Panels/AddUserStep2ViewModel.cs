@@ -1,4 +1,3 @@
-using Obbezo.Apps.Shared.UserMgmt;
 using System.Windows.Input;
 using Xamarin.Forms;
 

@@ -62,10 +62,10 @@ namespace Obbezo.Components.FacialRecognition.ViewModels {
             // The notice is shown first and the scanner is only reachable through its accept
             // command; declining pops this page.
             _mainContents = new Legalese(
-                acceptLegalese: new Command(() => {
+                accept: new Command(() => {
                     MainContents = new AddUserStep1(new Command(() => OnStartScan()));
                 }),
-                declineLegalese: new Command(async () => await Navigation.PopAsync()));
+                cancel: new Command(async () => await Navigation.PopAsync()));
         }
 
         void OnStartScan() {
@@ -204,25 +204,25 @@ namespace Obbezo.Components.FacialRecognition.ViewModels {
             var prev = Interlocked.Exchange(ref FullScreenHandler, null);
             prev?.Dispose();
         }
+    }
 
-        private class EmployeeAccessScannerViewModel : QRScannerViewModelBase {
-            public Action<Dictionary<string, string>> OnUserReading {
-                get;
-                set;
-            }
+    public class EmployeeAccessScannerViewModel : QRScannerViewModelBase {
+        public Action<Dictionary<string, string>> OnUserReading {
+            get;
+            set;
+        }
 
-            public EmployeeAccessScannerViewModel(INavigation navigation, CachedProperty<SiteDetails> siteDetailsStorage, bool? preferFrontCamera = null)
-                : base(navigation, siteDetailsStorage) {
-                PreferFrontCamera = preferFrontCamera ?? true;
-            }
+        public EmployeeAccessScannerViewModel(INavigation navigation, CachedProperty<SiteDetails> siteDetailsStorage, bool? preferFrontCamera = null)
+            : base(navigation, siteDetailsStorage) {
+            PreferFrontCamera = preferFrontCamera ?? true;
+        }
 
-            /// <summary>
-            /// Always reports the reading as handled so the base scanner treats it as consumed.
-            /// </summary>
-            protected override Task<bool> HandleReadingForUser(Dictionary<string, string> user) {
-                OnUserReading?.Invoke(user);
-                return Task.FromResult(true);
-            }
+        /// <summary>
+        /// Always reports the reading as handled so the base scanner treats it as consumed.
+        /// </summary>
+        protected override Task<bool> HandleReadingForUser(Dictionary<string, string> user) {
+            OnUserReading?.Invoke(user);
+            return Task.FromResult(true);
         }
     }
 }

@@ -4,10 +4,8 @@ using SolviTro.Core.Extensions;
 using SolviTro.Core.Infraestructure;
 using ServiceDefinitions.Server;
 using Obbezo.Infraestructure.ViewModels;
-using Obbezo.Infraestructure.ViewModels.Commanding;
 using CyneRex.Security.Identity;
 using Xamarin.Essentials;
-using Obbezo.Apps.Shared.Providers.Users;
 using Xamarin.Forms;
 
 namespace Obbezo.Components.QRScanner.ViewModels

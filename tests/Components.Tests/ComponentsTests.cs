@@ -1,0 +1,176 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
+using Obbezo.Components.FacialRecognition.Panels;
+using Obbezo.Components.FacialRecognition.ViewModels;
+using Obbezo.Components.QRScanner.Views;
+using ServiceDefinitions.Server;
+using SolviTro.Core.Extensions;
+using Stubs.Host;
+using Stubs.Server;
+using Xamarin.Essentials;
+using Xamarin.Forms;
+using Xunit;
+
+namespace Components.Tests
+{
+    public class ComponentsTests
+    {
+        const string NoData = "No hay datos disponibles";
+
+        static (EmployeeAccessScannerViewModel model, List<Dictionary<string, string>> readings) ScannerOnScreen(SiteScreen site)
+        {
+            var readings = new List<Dictionary<string, string>>();
+            var model = Phone.Run(() =>
+            {
+                Application.Current.MainPage = new NavigationPage(new ContentPage());
+                var scanner = new EmployeeAccessScannerViewModel(Application.Current.MainPage.Navigation, site.SiteDetailsStorage) { OnUserReading = readings.Add };
+                Application.Current.MainPage.Navigation.PushAsync(new GenericUserScannerPage(scanner));
+                return scanner;
+            });
+            Phone.WaitFor(() => HostPlatform.VisiblePage as GenericUserScannerPage);
+            return (model, readings);
+        }
+
+        [Fact]
+        public void QRReading_KnownBadgeReachesTheHandlerOnce_UnknownShowsNoDataForItsTime()
+        {
+            using var server = StubServer.Start();
+            Phone.Start(server, "kiosco.qr", "qr1234");
+            var site = Phone.Run(() => new SiteScreen());
+            Phone.WaitUntil(() => site.Data != null);
+            var (model, readings) = ScannerOnScreen(site);
+            var errors = new List<string>();
+            model.PropertyChanged += (s, e) => { if (e.PropertyName == nameof(model.ErrorMessage)) errors.Add(model.ErrorMessage); };
+
+            Phone.Show("Q1001.png");
+            Assert.Equal("Ana López Ruiz", Assert.Single(readings).TryGetValue("suj"));
+
+            // The same badge within 4 s is the camera seeing it again.
+            Phone.Show("Q1001.png");
+            Assert.Single(readings);
+
+            Phone.Show("Q9999.png");
+            Assert.Single(readings);
+            Assert.Equal(new[] { NoData, null }, errors);
+        }
+
+        [Fact]
+        public void SeveralMatches_OpenTheWorkerProfileSelector_AndThePickReachesTheHandler()
+        {
+            using var server = StubServer.Start();
+            Phone.Start(server, "kiosco.qr", "qr1234");
+            var site = Phone.Run(() => new SiteScreen());
+            Phone.WaitUntil(() => site.Data != null);
+            var (model, readings) = ScannerOnScreen(site);
+
+            Phone.Run(() =>
+            {
+                model.ToggleManualMode.Execute(null);
+                model.ManualEntry = "12.345.678-z";
+                model.ValidateManualId.Execute(null);
+            });
+            var selector = Phone.WaitFor(() => HostPlatform.VisiblePage as WorkerProfileSelector);
+            Assert.Equal(2, selector.Profiles.Count);
+            Phone.Run(() => selector.Selected = selector.Profiles[1]);
+
+            Phone.WaitUntil(() => readings.Count == 1);
+            Assert.Equal(Phone.Run(() => selector.Profiles[1].UserData), readings[0]);
+            Assert.Equal(2, site.Data.UsersForId("12345678Z").Count());
+        }
+
+        [Fact]
+        public async Task SiteData_IsDownloadedWhenExpired_KeptInPreferences_AndKeptOffline()
+        {
+            using var server = StubServer.Start();
+            Phone.Start(server, "kiosco.qr", "qr1234");
+            Preferences.Remove("SiteData");
+
+            var first = Phone.Run(() => new SiteScreen());
+            Phone.WaitUntil(() => first.Data != null);
+            Assert.Equal("Obra Calle Mayor 12", first.SiteSelectionCaption);
+            Assert.Equal("S1", Preferences.Get("SiteData", default(string)).DeserializeAs<SiteDetails>().SiteId);
+            await Phone.Run(() => first.SiteDetailsStorage.GetValueAsync());
+            Assert.Equal(1, first.Downloads);
+
+            // A restart starts from the stored copy, which counts as expired.
+            var (caption, downloads) = Phone.Run(() => { var again = new SiteScreen(); return (again.SiteSelectionCaption, again.Downloads); });
+            Assert.Equal("Obra Calle Mayor 12", caption);
+            Assert.Equal(1, downloads);
+
+            Phone.Run(() => first.GoOffline());
+            Assert.Same(first.Data, await Phone.Run(() => first.SiteDetailsStorage.GetValueAsync()));
+            Assert.Equal(1, first.Downloads);
+        }
+
+        [Fact]
+        public async Task FacialAccess_RecognizesTheRegisteredWorker_AndReportsAnUnknownFace()
+        {
+            using var server = StubServer.Start();
+            var user = Phone.Start(server, "kiosco.rek", "rek1234");
+            await user.RegisterUserPicture("R2001", Phone.Picture("face.jpg"));
+            var screen = Phone.ShowContents(navigation => new FaceScreen(navigation));
+            Phone.WaitUntil(() => screen.Data != null);
+
+            void TakePhoto(string picture)
+            {
+                var instructions = Phone.WaitForContents<PhotoInstructions>(() => screen.MainContents);
+                Phone.Run(() => ((PhotoInstructionsViewModel)instructions.BindingContext).Continue.Execute(null));
+                var booth = Phone.WaitForContents<PhotoBooth>(() => screen.MainContents);
+                Phone.Show(picture);
+                Phone.Run(() => booth.Shutter.Execute(null));
+            }
+
+            TakePhoto("face.jpg");
+            Phone.WaitUntil(() => screen.Readings.Count == 1);
+            Assert.Equal("Elena Castro Mora", screen.Readings[0].userData.TryGetValue("suj"));
+            Assert.Equal(1u, screen.Readings[0].serverResponse.direccion_lectura);
+            Assert.Equal(Phone.Picture("face.jpg"), screen.Readings[0].userPicture);
+
+            // After the result the kiosk starts over by itself.
+            TakePhoto("stranger.jpg");
+            var processing = Phone.WaitForContents<Processing>(() => screen.MainContents);
+            var failed = (ProcessingViewModel)processing.BindingContext;
+            Phone.WaitUntil(() => failed.HasFailed);
+            Assert.Single(screen.Readings);
+        }
+
+        [Fact]
+        public async Task AddUser_LegalNoticeBadgePhotoAccept_RegistersThePicture_AndReturnsToRoot()
+        {
+            using var server = StubServer.Start();
+            var user = Phone.Start(server, "kiosco.rek", "rek1234");
+            var site = Phone.Run(() => new SiteScreen());
+            Phone.WaitUntil(() => site.Data != null);
+            var root = new ContentPage();
+            var model = Phone.Run(() =>
+            {
+                Application.Current.MainPage = new NavigationPage(root);
+                var adding = new AddUserViewModel(Application.Current.MainPage.Navigation, site.SiteDetailsStorage);
+                Application.Current.MainPage.Navigation.PushAsync(new Obbezo.Components.FacialRecognition.Views.AddUser(adding));
+                return adding;
+            });
+
+            var legalese = Phone.WaitForContents<Legalese>(() => model.MainContents);
+            Phone.Run(() => legalese.Accept.Execute(null));
+            var step1 = Phone.WaitForContents<AddUserStep1>(() => model.MainContents);
+            Phone.Run(() => step1.Continue.Execute(null));
+            Phone.WaitForContents<GenericUserScannerView>(() => model.MainContents);
+            Phone.Show("R2001.png");
+
+            var step2 = (AddUserStep2ViewModel)Phone.WaitForContents<AddUserStep2>(() => model.MainContents).BindingContext;
+            Assert.Equal("Elena Castro Mora", step2.UserName);
+            Phone.Run(() => step2.Continue.Execute(null));
+            var booth = Phone.WaitForContents<PhotoBooth>(() => model.MainContents);
+            Phone.Show("face.jpg");
+            Phone.Run(() => booth.Shutter.Execute(null));
+            var accept = Phone.WaitForContents<AcceptPhoto>(() => model.MainContents);
+            Phone.Run(() => accept.Accept.Execute(null));
+
+            Phone.WaitUntil(() => HostPlatform.VisiblePage == root);
+            Assert.False(model.CanGoBack);
+            var recognized = await user.RecognizeUser(new RecognizeUserArguments("S2", Phone.Picture("face.jpg")));
+            Assert.Equal("R2001", recognized.cod);
+        }
+    }
+}
