@@ -59,7 +59,7 @@ namespace Server.Tests
             await user.Punch(new SiteAccessReportArguments { SiteDetails = full, Timestamp = DateTime.Now, Access = full.VerifyAccessForQR("Q1003", false) });
             var merged = await user.GetSiteDetails("S1", full);
             Assert.Equal(full.FullUpdateTimestamp, merged.FullUpdateTimestamp);
-            Assert.Equal(4, merged.Users.Length);
+            Assert.Equal(5, merged.Users.Length);
             Assert.NotNull(merged.UserForCod("Q1003")["f_ult_lec"]);
             Assert.DoesNotContain("f_ult_lec", merged.UserForCod("Q1001").Keys);
         }
