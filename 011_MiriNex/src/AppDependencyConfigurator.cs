@@ -1,5 +1,9 @@
 using SolviTro.Core.Infraestructure.PicoIoC;
 using Obbezo.Services;
+using CyneRex.Security.Identity;
+using CyneRex.Server;
+using Obbezo.Views;
+using ServiceDefinitions.Server;
 
 
 namespace MiriNex
@@ -8,10 +12,18 @@ namespace MiriNex
     {
 
         /// <summary>
-        /// Registers nothing; App resolves optional services with TryResolve.
+        /// Sets up the server configuration (with any stored debug override) and the identity
+        /// service, then registers the services App resolves; optional ones come from the platform.
         /// </summary>
         public void AddDependencies(DependencyProvider provider)
         {
+            ServerConfiguration.Init();
+            DebugSettings.Apply();
+            IdentityService.Init(new ObbezoServer());
+
+            provider.Register<IServerConfiguration>(ServerConfiguration.Current);
+            provider.Register<IIdentityService>(new IdentityService());
+            provider.Register<ILicenseAgreement>(new Services.LicenseAgreement());
         }
     }
 }

@@ -1,0 +1,174 @@
+using System.IO;
+using CyneRex.Security.Identity;
+using CyneRex.Server;
+using MiriNex.Resources;
+using MiriNex.Views;
+using MiriNex.Views.Panels;
+using MiriNex.Views.Resources;
+using Obbezo.Components.FacialRecognition.Panels;
+using Obbezo.Views;
+using SolviTro.Core.Infraestructure.PicoIoC;
+using Stubs.Server;
+using Xunit;
+using AddUserText = Obbezo.Components.FacialRecognition.Views.Resources.AddUser;
+
+namespace MiriNex.Tests
+{
+    public class AppJobsTests
+    {
+        [Fact]
+        public void FirstStart_ShowsTheTerms_WhoseAcceptanceLeadsToLoginAndIsRemembered()
+        {
+            using var server = StubServer.Start();
+            Kiosk.Start(server);
+            var licence = Kiosk.On<LicenseAgreement>();
+            Kiosk.WaitUntil(() => licence.IsLoaded);
+            Assert.Contains("[web page] Términos y condiciones de uso", Kiosk.Screen());
+
+            Kiosk.Act("check", "[ ]");
+            Kiosk.Tap(Obbezo.Views.Resources.LicenseAgreement.cmdAccept);
+            Kiosk.On<Login>();
+
+            Kiosk.Start(server);
+            Kiosk.On<Login>();
+        }
+
+        [Fact]
+        public void QRKiosk_LogsInToTheMainPage_WithQRStartSiteCaptionAndUserName()
+        {
+            using var server = StubServer.Start();
+            Kiosk.LogIn(server, "kiosco.qr", "qr1234");
+            Kiosk.On<MainPage>();
+            Kiosk.On<QRStart>();
+            Kiosk.WaitUntil(() => Kiosk.Screen().Contains("Obra Calle Mayor 12"));
+            Assert.Contains(Role1MainPage.captionUserName + ": kiosco.qr", Kiosk.Screen());
+        }
+
+        [Fact]
+        public void BadgeScan_LogsTheAccessAndShowsTheResult_ThenQRStartAgain_AndAnUnknownBadgeHasNoData()
+        {
+            using var server = StubServer.Start();
+            var log = Kiosk.Log(server);
+            Kiosk.LogIn(server, "kiosco.qr", "qr1234");
+            Kiosk.Tap(Role1MainPage.cmdScan);
+
+            Kiosk.Show("Z9999");
+            Kiosk.WaitUntil(() => Kiosk.Screen().Contains("No hay datos disponibles"));
+            Kiosk.WaitUntil(() => !Kiosk.Screen().Contains("No hay datos disponibles"));
+
+            Kiosk.Show("Q1001");
+            var result = Kiosk.On<ScanResult>();
+            Assert.True(result.IsEntering);
+            Assert.Equal("Ana López Ruiz", result.WorkerName);
+            Kiosk.On<QRStart>();
+            Assert.Contains("enviar_datos_time: ok", log());
+            Kiosk.WaitUntil(() => log().Contains("wstime: Q1001 1"));
+        }
+
+        [Fact]
+        public void BadgeScan_TakesAPhoto_WhenTheConfigAsksForIt()
+        {
+            using var server = StubServer.Start();
+            Kiosk.LogIn(server, "kiosco.foto", "foto1234");
+            Kiosk.Tap(Role1MainPage.cmdScan);
+            Kiosk.Show("Q1002");
+            Kiosk.Tap(AddUserText.cmdTakePhoto);
+
+            Kiosk.On<PhotoBooth>();
+            Kiosk.Show("foto de Jorge");
+            Kiosk.Tap("(tap area)");
+            var result = Kiosk.On<ScanResult>();
+            Assert.Equal("Jorge Martín Gil", result.WorkerName);
+            Assert.NotNull(result.UserImage);
+        }
+
+        [Fact]
+        public void BadgeScan_OfAWorkerInside_AsksAreYouLeaving()
+        {
+            using var server = StubServer.Start();
+            Kiosk.LogIn(server, "kiosco.qr", "qr1234");
+            Kiosk.Tap(Role1MainPage.cmdScan);
+            Kiosk.Show("Q1004");
+            Assert.True(Kiosk.On<ScanResult>().IsEntering);
+
+            Kiosk.Tap(Role1MainPage.cmdScan);
+            Kiosk.Show("Q1004");
+            var alert = Kiosk.Alert();
+            Assert.Equal(GlobalStrings.captionAreYouLeaving, alert.Message);
+            alert.Answer(true);
+            Assert.False(Kiosk.On<ScanResult>().IsEntering);
+        }
+
+        [Fact]
+        public void FacialMode_RecognizesARegisteredFace_AndReportsAnUnknownOne()
+        {
+            using var server = StubServer.Start();
+            Kiosk.LogIn(server, "kiosco.rek", "rek1234");
+            Kiosk.On<PhotoInstructions>();
+            Kiosk.Tap(AddUserText.cmdTakePhoto);
+            Kiosk.Show("una cara cualquiera");
+            Kiosk.Tap("(tap area)");
+            Kiosk.WaitUntil(() => Kiosk.Screen().Contains("Rostro no reconocido"));
+
+            var user = (IFacialRecognitionUser)DependencyProvider.Current.Resolve<IIdentityService>().CurrentUser;
+            user.RegisterUserPicture("R2001", File.ReadAllBytes(Kiosk.Picture("foto de Elena"))).Wait();
+            Kiosk.Tap(AddUserText.cmdTakePhoto);
+            Kiosk.Show("foto de Elena");
+            Kiosk.Tap("(tap area)");
+            Assert.Equal("Elena Castro Mora", Kiosk.On<ScanResult>().WorkerName);
+        }
+
+        [Fact]
+        public void AddUser_ScansTheBadge_TakesAndAcceptsThePhoto_AndUploadsIt()
+        {
+            using var server = StubServer.Start();
+            var log = Kiosk.Log(server);
+            Kiosk.LogIn(server, "kiosco.rek", "rek1234");
+            Kiosk.Tap(AddUserText.captionAddUser.ToUpperInvariant());
+            Kiosk.Tap("Aceptar");
+            Kiosk.Tap(AddUserText.cmdScan);
+            Kiosk.Show("R2002");
+            Kiosk.WaitUntil(() => Kiosk.Screen().Contains("Pablo Ortega Ruiz"));
+
+            Kiosk.Tap(AddUserText.cmdTakePhoto);
+            Kiosk.Show("foto de Pablo");
+            Kiosk.Tap("(tap area)");
+            Kiosk.On<AcceptPhoto>();
+            Kiosk.Tap("Aceptar");
+            Kiosk.On<MainPage>();
+            Kiosk.On<PhotoInstructions>();
+            Assert.Contains("subir_foto_rek: ok", log());
+        }
+
+        [Fact]
+        public void Logout_ReturnsToLogin()
+        {
+            using var server = StubServer.Start();
+            Kiosk.LogIn(server, "kiosco.qr", "qr1234");
+            Kiosk.Tap(Role1MainPage.cmdLogout);
+            Kiosk.On<Login>();
+            Assert.Null(DependencyProvider.Current.Resolve<IIdentityService>().CurrentUser);
+        }
+
+        [Fact]
+        public void AnotherRole_GetsTheUnsupportedRolePage()
+        {
+            using var server = StubServer.Start();
+            Kiosk.LogIn(server, "control.obras", "obras1234");
+            Kiosk.On<UnsupportedRole>();
+        }
+
+        [Fact]
+        public void Restart_KeepsTheSession()
+        {
+            using var server = StubServer.Start();
+            Kiosk.LogIn(server, "kiosco.qr", "qr1234");
+            Kiosk.On<MainPage>();
+
+            IdentityService.Init(new ObbezoServer());
+            Kiosk.Start(server);
+            Kiosk.On<MainPage>();
+            Assert.Contains(Role1MainPage.captionUserName + ": kiosco.qr", Kiosk.Screen());
+        }
+    }
+}
