@@ -46,7 +46,7 @@ namespace MiriNex.Views.Resources {
         }
 
         /// <summary>
-        ///   Looks up a localized string similar to Press the button and show your badge to the camera.
+        ///   Looks up a localized string similar to Pulse el botón y muestre su credencial a la cámara.
         /// </summary>
         public static string captionInstructions {
             get {
@@ -55,7 +55,7 @@ namespace MiriNex.Views.Resources {
         }
 
         /// <summary>
-        ///   Looks up a localized string similar to User.
+        ///   Looks up a localized string similar to Usuario.
         /// </summary>
         public static string captionUserName {
             get {
@@ -64,7 +64,7 @@ namespace MiriNex.Views.Resources {
         }
 
         /// <summary>
-        ///   Looks up a localized string similar to Log out.
+        ///   Looks up a localized string similar to Cerrar sesión.
         /// </summary>
         public static string cmdLogout {
             get {
@@ -73,7 +73,7 @@ namespace MiriNex.Views.Resources {
         }
 
         /// <summary>
-        ///   Looks up a localized string similar to Scan.
+        ///   Looks up a localized string similar to Escanear.
         /// </summary>
         public static string cmdScan {
             get {
