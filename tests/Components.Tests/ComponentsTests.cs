@@ -5,6 +5,7 @@ using Obbezo.Components.FacialRecognition.Panels;
 using Obbezo.Components.FacialRecognition.ViewModels;
 using Obbezo.Components.QRScanner.Views;
 using ServiceDefinitions.Server;
+using SolviTro.Components.CameraStream.Controls;
 using SolviTro.Core.Extensions;
 using Stubs.Host;
 using Stubs.Server;
@@ -40,6 +41,8 @@ namespace Components.Tests
             var site = Phone.Run(() => new SiteScreen());
             Phone.WaitUntil(() => site.Data != null);
             var (model, readings) = ScannerOnScreen(site);
+            // The scanner opens on the camera its model prefers (front, by default).
+            Assert.Equal(CameraFacing.Front, Phone.Run(() => ((CameraStreamView)model.ScannerView).CameraFacing));
             var errors = new List<string>();
             model.PropertyChanged += (s, e) => { if (e.PropertyName == nameof(model.ErrorMessage)) errors.Add(model.ErrorMessage); };
 

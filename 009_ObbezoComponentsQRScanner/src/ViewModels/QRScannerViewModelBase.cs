@@ -66,7 +66,6 @@ namespace Obbezo.Components.QRScanner.ViewModels
             Navigation = navigation ?? throw new ArgumentNullException(nameof(navigation));
             SiteDetailsStorage = siteDetailsStorage ?? throw new ArgumentNullException(nameof(siteDetailsStorage));
             toneGenerator = DependencyProvider.Current.TryResolve<IToneGenerator>();
-            UpdateScannerView();
         }
 
         public View ScannerView
