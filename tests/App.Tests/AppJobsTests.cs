@@ -45,16 +45,12 @@ namespace MiriNex.Tests
         }
 
         [Fact]
-        public void BadgeScan_LogsTheAccessAndShowsTheResult_ThenQRStartAgain_AndAnUnknownBadgeHasNoData()
+        public void BadgeScan_LogsTheAccessAndShowsTheResult_ThenQRStartAgain()
         {
             using var server = StubServer.Start();
             var log = Kiosk.Log(server);
             Kiosk.LogIn(server, "kiosco.qr", "qr1234");
             Kiosk.Tap(Role1MainPage.cmdScan);
-
-            Kiosk.Show("Z9999");
-            Kiosk.WaitUntil(() => Kiosk.Screen().Contains("No hay datos disponibles"));
-            Kiosk.WaitUntil(() => !Kiosk.Screen().Contains("No hay datos disponibles"));
 
             Kiosk.Show("Q1001");
             var result = Kiosk.On<ScanResult>();

@@ -9,6 +9,7 @@ using Obbezo.Views;
 using SolviTro.Core.Infraestructure.PicoIoC;
 using Stubs.Host;
 using Stubs.Server;
+using SolviTro.Components.CameraStream.Controls;
 using Xamarin.Forms;
 using Xunit;
 using Xunit.Abstractions;
@@ -93,7 +94,15 @@ namespace MiriNex.Tests
 
         public static void Tap(string label) => Act("tap", label);
 
-        public static void Show(string text) => Assert.Null(TextScreen.Execute("show " + Picture(text), TextScreen.Read()));
+        /// <summary>
+        /// Holds the picture up once a camera on screen runs: one handling a reading is paused and
+        /// would not see it.
+        /// </summary>
+        public static void Show(string text)
+        {
+            WaitFor(() => Shown(HostPlatform.VisiblePage).OfType<CameraStreamView>().FirstOrDefault(camera => !camera.Paused));
+            Assert.Null(TextScreen.Execute("show " + Picture(text), TextScreen.Read()));
+        }
 
         /// <summary>
         /// A picture of the QR code for text (a BMP, which the camera reads as it reads a PNG); any

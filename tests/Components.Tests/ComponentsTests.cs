@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
@@ -49,12 +50,15 @@ namespace Components.Tests
             Phone.Show("Q1001.png");
             Assert.Equal("Ana López Ruiz", Assert.Single(readings).TryGetValue("suj"));
 
-            // The same badge within 4 s is the camera seeing it again.
-            Phone.Show("Q1001.png");
-            Assert.Single(readings);
+            // The same badge read again within 4 s of its last reading is the camera seeing it again.
+            var camera = Phone.Run(() => (CameraStreamView)model.ScannerView);
+            var at = DateTime.UtcNow;
+            Phone.Run(() => camera.OnQRReading(new Reading("Q1002", at))).Wait();
+            Phone.Run(() => camera.OnQRReading(new Reading("Q1002", at.AddSeconds(3.9)))).Wait();
+            Assert.Equal(2, readings.Count);
 
             Phone.Show("Q9999.png");
-            Assert.Single(readings);
+            Assert.Equal(2, readings.Count);
             Assert.Equal(new[] { NoData, null }, errors);
         }
 
@@ -175,5 +179,7 @@ namespace Components.Tests
             var recognized = await user.RecognizeUser(new RecognizeUserArguments("S2", Phone.Picture("face.jpg")));
             Assert.Equal("R2001", recognized.cod);
         }
+
+        record Reading(string DisplayText, DateTime Timestamp) : IQRReading;
     }
 }
