@@ -58,7 +58,35 @@ namespace Obbezo.Infraestructure.ViewModels
 #endif
         }
 
-        private async Task OnLogin()
+        private Task OnLogin() => WithUsername(async username =>
+        {
+            var user = await NotifyUser(() => IdentityService.Login(username, Password ?? string.Empty));
+
+            // The app picks the page for the new user's role.
+            if (user != null)
+                (Application.Current as IFlowNotification)?.FlowComplete();
+        });
+
+        private Task OnSendInstructions() => WithUsername(async username =>
+        {
+            var sent = await NotifyUser(async () =>
+            {
+                await IdentityService.ForgotPassword(username);
+                return true;
+            });
+
+            if (sent)
+            {
+                await Application.Current.MainPage.DisplayAlert(ResetPasswordResources.Title, ResetPasswordResources.captionInstructionsSent, ResetPasswordResources.cmdOk);
+                await Navigation.PopAsync();
+            }
+        });
+
+        /// <summary>
+        /// Runs the action with the trimmed user name while busy; ignored while already busy, and
+        /// an empty name is reported instead.
+        /// </summary>
+        private async Task WithUsername(Func<string, Task> action)
         {
             if (IsBusy)
                 return;
@@ -72,43 +100,7 @@ namespace Obbezo.Infraestructure.ViewModels
             IsBusy = true;
             try
             {
-                var user = await NotifyUser(() => IdentityService.Login(Username.Trim(), Password ?? string.Empty));
-
-                // The app picks the page for the new user's role.
-                if (user != null)
-                    (Application.Current as IFlowNotification)?.FlowComplete();
-            }
-            finally
-            {
-                IsBusy = false;
-            }
-        }
-
-        private async Task OnSendInstructions()
-        {
-            if (IsBusy)
-                return;
-
-            if (Username.IsNullOrWhitespace())
-            {
-                await ShowError(LoginResources.errUsernameRequired);
-                return;
-            }
-
-            IsBusy = true;
-            try
-            {
-                var sent = await NotifyUser(async () =>
-                {
-                    await IdentityService.ForgotPassword(Username.Trim());
-                    return true;
-                });
-
-                if (sent)
-                {
-                    await Application.Current.MainPage.DisplayAlert(ResetPasswordResources.Title, ResetPasswordResources.captionInstructionsSent, ResetPasswordResources.cmdOk);
-                    await Navigation.PopAsync();
-                }
+                await action(Username.Trim());
             }
             finally
             {
