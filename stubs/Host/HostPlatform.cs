@@ -42,7 +42,6 @@ namespace Stubs.Host
         public static List<Uri> OpenedUris { get; } = new List<Uri>();
 
         public static event Action<Uri> UriOpened;
-        public static event Action<HostAlert> AlertShown;
         public static event Action Quit;
 
         /// <summary>
@@ -153,7 +152,6 @@ namespace Stubs.Host
                 alerts.Add(alert);
                 Monitor.PulseAll(alerts);
             }
-            AlertShown?.Invoke(alert);
         }
 
         /// <summary>

@@ -17,12 +17,6 @@ namespace Stubs.Host
         /// </summary>
         public event Action Idle;
 
-        /// <summary>
-        /// Where exceptions thrown by queued work go (async void handlers end up here); by default
-        /// they are written to the error output and the loop goes on.
-        /// </summary>
-        public Action<Exception> UnhandledException { get; set; } = e => Console.Error.WriteLine(e);
-
         public MainLoop()
         {
             thread = new Thread(Run) { IsBackground = true, Name = "Main loop" };
@@ -30,8 +24,6 @@ namespace Stubs.Host
         }
 
         public bool IsLoopThread => Thread.CurrentThread == thread;
-
-        public Thread Thread => thread;
 
         public override void Post(SendOrPostCallback d, object state) => queue.Add((d, state));
 
@@ -64,22 +56,6 @@ namespace Stubs.Host
             return done.Task.GetAwaiter().GetResult();
         }
 
-        /// <summary>
-        /// Starts the asynchronous work on the loop; its continuations stay on the loop.
-        /// </summary>
-        public Task InvokeAsync(Func<Task> func) => InvokeAsync(async () => { await func(); return true; });
-
-        public Task<T> InvokeAsync<T>(Func<Task<T>> func)
-        {
-            var done = new TaskCompletionSource<T>(TaskCreationOptions.RunContinuationsAsynchronously);
-            Post(async _ =>
-            {
-                try { done.SetResult(await func()); }
-                catch (Exception e) { done.SetException(e); }
-            }, null);
-            return done.Task;
-        }
-
         private void Run()
         {
             SetSynchronizationContext(this);
@@ -94,7 +70,9 @@ namespace Stubs.Host
                 }
                 catch (Exception e)
                 {
-                    UnhandledException?.Invoke(e);
+                    // Exceptions of queued work (async void handlers end up here) are written to
+                    // the error output, and the loop goes on.
+                    Console.Error.WriteLine(e);
                 }
             }
         }
