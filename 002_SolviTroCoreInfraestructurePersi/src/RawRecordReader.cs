@@ -33,13 +33,15 @@ namespace SolviTro.Core.Infraestructure.Persistance
         public byte[] this[int index] => this.GetRecord(index);
 
         /// <summary>
-        /// Call after the files grow. Count is the index length / 4 (a 10-byte index gives 2), and
-        /// it and DataLength stay cached until this runs.
+        /// Call after the files grow or change. Count is the index length / 4 (a 10-byte index
+        /// gives 2), and it, DataLength and the bytes the streams buffered stay until this runs.
         /// </summary>
         internal void Invalidate()
         {
             this._recordCount = null;
             this._dataLength = null;
+            this.dataReader.BaseStream.Flush();
+            this.indexReader.BaseStream.Flush();
         }
 
         private byte[] GetRecord(int index)

@@ -17,6 +17,7 @@ namespace Foundation.Tests
                 Assert.Equal(1, records.Append("second"));
                 records.Flush();
                 Assert.Equal(2, records.Count);
+                Assert.Equal("first", records[0]);
                 Assert.Equal("second", records[1]);
 
                 records[0] = "replaced";
