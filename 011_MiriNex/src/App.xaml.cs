@@ -3,6 +3,7 @@ using System.Diagnostics.CodeAnalysis;
 using System.Threading.Tasks;
 using SolviTro.Core.Infraestructure;
 using SolviTro.Core.Infraestructure.PicoIoC;
+using Obbezo.Components.QRScanner;
 using Obbezo.Infraestructure;
 using Obbezo.Infraestructure.Forms;
 using Obbezo.Infraestructure.ViewModels;

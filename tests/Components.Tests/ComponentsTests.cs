@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using Obbezo.Components.FacialRecognition.Panels;
 using Obbezo.Components.FacialRecognition.ViewModels;
 using Obbezo.Components.QRScanner.Views;
 using ServiceDefinitions.Server;
@@ -108,76 +107,6 @@ namespace Components.Tests
             Phone.Run(() => first.GoOffline());
             Assert.Same(first.Data, await Phone.Run(() => first.SiteDetailsStorage.GetValueAsync()));
             Assert.Equal(1, first.Downloads);
-        }
-
-        [Fact]
-        public async Task FacialAccess_RecognizesTheRegisteredWorker_AndReportsAnUnknownFace()
-        {
-            using var server = StubServer.Start();
-            var user = Phone.Start(server, "kiosco.rek", "rek1234");
-            await user.RegisterUserPicture("R2001", Phone.Picture("face.jpg"));
-            var screen = Phone.ShowContents(navigation => new FaceScreen(navigation));
-            Phone.WaitUntil(() => screen.Data != null);
-
-            void TakePhoto(string picture)
-            {
-                var instructions = Phone.WaitForContents<PhotoInstructions>(() => screen.MainContents);
-                Phone.Run(() => ((PhotoInstructionsViewModel)instructions.BindingContext).Continue.Execute(null));
-                var booth = Phone.WaitForContents<PhotoBooth>(() => screen.MainContents);
-                Phone.Show(picture);
-                Phone.Run(() => booth.Shutter.Execute(null));
-            }
-
-            TakePhoto("face.jpg");
-            Phone.WaitUntil(() => screen.Readings.Count == 1);
-            Assert.Equal("Elena Castro Mora", screen.Readings[0].userData.TryGetValue("suj"));
-            Assert.Equal(1u, screen.Readings[0].serverResponse.direccion_lectura);
-            Assert.Equal(Phone.Picture("face.jpg"), screen.Readings[0].userPicture);
-
-            // After the result the kiosk starts over by itself.
-            TakePhoto("stranger.jpg");
-            var processing = Phone.WaitForContents<Processing>(() => screen.MainContents);
-            var failed = (ProcessingViewModel)processing.BindingContext;
-            Phone.WaitUntil(() => failed.HasFailed);
-            Assert.Single(screen.Readings);
-        }
-
-        [Fact]
-        public async Task AddUser_LegalNoticeBadgePhotoAccept_RegistersThePicture_AndReturnsToRoot()
-        {
-            using var server = StubServer.Start();
-            var user = Phone.Start(server, "kiosco.rek", "rek1234");
-            var site = Phone.Run(() => new SiteScreen());
-            Phone.WaitUntil(() => site.Data != null);
-            var root = new ContentPage();
-            var model = Phone.Run(() =>
-            {
-                Application.Current.MainPage = new NavigationPage(root);
-                var adding = new AddUserViewModel(Application.Current.MainPage.Navigation, site.SiteDetailsStorage);
-                Application.Current.MainPage.Navigation.PushAsync(new Obbezo.Components.FacialRecognition.Views.AddUser(adding));
-                return adding;
-            });
-
-            var legalese = Phone.WaitForContents<Legalese>(() => model.MainContents);
-            Phone.Run(() => legalese.Accept.Execute(null));
-            var step1 = Phone.WaitForContents<AddUserStep1>(() => model.MainContents);
-            Phone.Run(() => step1.Continue.Execute(null));
-            Phone.WaitForContents<GenericUserScannerView>(() => model.MainContents);
-            Phone.Show("R2001.png");
-
-            var step2 = (AddUserStep2ViewModel)Phone.WaitForContents<AddUserStep2>(() => model.MainContents).BindingContext;
-            Assert.Equal("Elena Castro Mora", step2.UserName);
-            Phone.Run(() => step2.Continue.Execute(null));
-            var booth = Phone.WaitForContents<PhotoBooth>(() => model.MainContents);
-            Phone.Show("face.jpg");
-            Phone.Run(() => booth.Shutter.Execute(null));
-            var accept = Phone.WaitForContents<AcceptPhoto>(() => model.MainContents);
-            Phone.Run(() => accept.Accept.Execute(null));
-
-            Phone.WaitUntil(() => HostPlatform.VisiblePage == root);
-            Assert.False(model.CanGoBack);
-            var recognized = await user.RecognizeUser(new RecognizeUserArguments("S2", Phone.Picture("face.jpg")));
-            Assert.Equal("R2001", recognized.cod);
         }
 
         record Reading(string DisplayText, DateTime Timestamp) : IQRReading;

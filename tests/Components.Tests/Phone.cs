@@ -1,12 +1,9 @@
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Threading;
 using System.Threading.Tasks;
 using CyneRex.Security.Identity;
 using CyneRex.Server;
-using Obbezo.Components.FacialRecognition.Models;
-using Obbezo.Components.FacialRecognition.ViewModels;
 using Obbezo.Components.QRScanner.ViewModels;
 using Obbezo.Resources;
 using ServiceDefinitions.Server;
@@ -55,22 +52,7 @@ namespace Components.Tests
             return identity;
         }
 
-        /// <summary>
-        /// A page showing the model's MainContents, as the app's main page does.
-        /// </summary>
-        public static T ShowContents<T>(Func<INavigation, T> model) => Run(() =>
-        {
-            var contents = new ContentView();
-            var page = new NavigationPage(new ContentPage { Content = contents });
-            Application.Current.MainPage = page;
-            contents.BindingContext = model(page.Navigation);
-            contents.SetBinding(ContentView.ContentProperty, "MainContents");
-            return (T)contents.BindingContext;
-        });
-
         public static void Show(string picture) => HostCamera.Show(Path.Combine(AppContext.BaseDirectory, "data", picture)).Wait();
-
-        public static byte[] Picture(string picture) => File.ReadAllBytes(Path.Combine(AppContext.BaseDirectory, "data", picture));
 
         public static T Run<T>(Func<T> func) => HostPlatform.Loop.Invoke(func);
 
@@ -88,11 +70,6 @@ namespace Components.Tests
         }
 
         public static void WaitUntil(Func<bool> condition) => WaitFor(() => condition() ? "" : null);
-
-        /// <summary>
-        /// The kiosk's MainContents once it is of the given panel type.
-        /// </summary>
-        public static T WaitForContents<T>(Func<View> contents) where T : View => WaitFor(() => contents() as T);
     }
 
     /// <summary>
@@ -110,21 +87,6 @@ namespace Components.Tests
         {
             Downloads++;
             return await User.GetSiteDetails();
-        }
-    }
-
-    class FaceScreen : IRAccessViewModel<IRole1User>
-    {
-        public readonly List<CurrentReadingDetails> Readings = new List<CurrentReadingDetails>();
-
-        public FaceScreen(INavigation navigation) : base(navigation, Phone.Identity) { }
-
-        protected override async Task<SiteDetails> OnUpdateData(SiteDetails current, bool forced) => await User.GetSiteDetails();
-
-        protected override Task OnAfterReading(CurrentReadingDetails reading)
-        {
-            Readings.Add(reading);
-            return Task.CompletedTask;
         }
     }
 }

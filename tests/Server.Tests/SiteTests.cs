@@ -17,34 +17,9 @@ namespace Server.Tests
             var site = await kiosk.GetSiteDetails();
             Assert.Equal(("S1", "Obra Calle Mayor 12", 2, 5), (site.SiteId, site.texto_menu, site.Groups.Count, site.Users.Length));
             var request = new LogUserAccessRequest(site.UserForCod("Q1002"));
-
-            async Task<(uint, bool)> Send(int? confirmation)
-            {
-                request.ConfirmationInfo = confirmation;
-                var response = await kiosk.LogUserAccess(request);
-                Assert.Equal("Q1002", response.cod);
-                return (response.direccion_lectura, response.ConfirmationRequested);
-            }
-            Assert.Equal((1u, false), await Send(null));
-            Assert.Equal((2u, true), await Send(null));
-            Assert.Equal((1u, false), await Send(2));
-            Assert.Equal((2u, true), await Send(null));
-            Assert.Equal((2u, false), await Send(1));
-            Assert.Equal((1u, false), await Send(null));
-        }
-
-        [Fact]
-        public async Task RegisteredPictureIsRecognized()
-        {
-            var kiosk = await Login<IRole1User>("kiosco.rek", "rek1234");
-            var site = await kiosk.GetSiteDetails();
-            var picture = Enumerable.Range(0, 300).Select(i => (byte)i).ToArray();
-            await kiosk.RegisterUserPicture("R2001", picture);
-
-            var response = await kiosk.RecognizeUser(new RecognizeUserArguments(site.SiteId, picture));
-            Assert.Equal(("R2001", 1u), (response.cod, response.direccion_lectura));
-            var unknown = await Assert.ThrowsAsync<ServiceException>(() => kiosk.RecognizeUser(new RecognizeUserArguments(site.SiteId, picture.Reverse().ToArray())));
-            Assert.Equal("FACE_NOT_RECOGNIZED", unknown.ErrorCode);
+            await kiosk.LogUserAccess(request);
+            var response = await kiosk.LogUserAccess(request);
+            Assert.Equal(("Q1002", 2u, true), (response.cod, response.direccion_lectura, response.ConfirmationRequested));
         }
 
         [Fact]

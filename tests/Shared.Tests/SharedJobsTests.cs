@@ -35,21 +35,15 @@ namespace Shared.Tests
         }
 
         [Fact]
-        public void Login_ReportsEmptyNameAndWrongPassword_AndTheSessionSurvivesARestart()
+        public void Login_ReportsAWrongPassword_AndTheSessionSurvivesARestart()
         {
             using var server = StubServer.Start();
             var app = Phone.StartAtLogin(server);
             var model = Phone.LoginModel;
             var identity = DependencyProvider.Current.Resolve<IIdentityService>();
 
-            Phone.Run(() => { model.Username = " "; model.Login.Execute(null); });
-            var alert = Phone.Alert();
-            Assert.Equal(Obbezo.Views.Resources.Login.errUsernameRequired, alert.Message);
-            alert.Answer(true);
-            Phone.WaitUntil(() => !model.IsBusy);
-
             Phone.Run(() => { model.Username = "kiosco.qr"; model.Password = "wrong"; model.Login.Execute(null); });
-            alert = Phone.Alert();
+            var alert = Phone.Alert();
             Assert.Equal("Usuario o contraseña incorrectos", alert.Message);
             alert.Answer(true);
             Phone.WaitUntil(() => !model.IsBusy);

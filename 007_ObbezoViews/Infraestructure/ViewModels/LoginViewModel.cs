@@ -1,7 +1,6 @@
 using System;
 using System.Threading.Tasks;
 using System.Windows.Input;
-using SolviTro.Core.Extensions;
 using SolviTro.Core.Infraestructure.PicoIoC;
 using Obbezo.Services;
 using Obbezo.Views;
@@ -83,24 +82,17 @@ namespace Obbezo.Infraestructure.ViewModels
         });
 
         /// <summary>
-        /// Runs the action with the trimmed user name while busy; ignored while already busy, and
-        /// an empty name is reported instead.
+        /// Runs the action with the trimmed user name while busy; ignored while already busy.
         /// </summary>
         private async Task WithUsername(Func<string, Task> action)
         {
             if (IsBusy)
                 return;
 
-            if (Username.IsNullOrWhitespace())
-            {
-                await ShowError(LoginResources.errUsernameRequired);
-                return;
-            }
-
             IsBusy = true;
             try
             {
-                await action(Username.Trim());
+                await action(Username?.Trim());
             }
             finally
             {

@@ -118,15 +118,6 @@ namespace Obbezo.Views.Resources {
         }
 
         /// <summary>
-        ///   Looks up a localized string similar to Ingrese su nombre de usuario..
-        /// </summary>
-        public static string errUsernameRequired {
-            get {
-                return ResourceManager.GetString("errUsernameRequired", resourceCulture);
-            }
-        }
-
-        /// <summary>
         ///   Looks up a localized string similar to Iniciar sesión.
         /// </summary>
         public static string page_caption {

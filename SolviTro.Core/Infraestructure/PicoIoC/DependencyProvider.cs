@@ -4,11 +4,11 @@ using System.Collections.Concurrent;
 namespace SolviTro.Core.Infraestructure.PicoIoC
 {
     /// <summary>
-    /// One service per type. A factory runs once, on the first Resolve, and its result is kept.
+    /// One service per type.
     /// </summary>
     public class DependencyProvider
     {
-        private readonly ConcurrentDictionary<Type, Lazy<object>> services = new ConcurrentDictionary<Type, Lazy<object>>();
+        private readonly ConcurrentDictionary<Type, object> services = new ConcurrentDictionary<Type, object>();
 
         public static DependencyProvider Current { get; } = new DependencyProvider();
 
@@ -25,17 +25,14 @@ namespace SolviTro.Core.Infraestructure.PicoIoC
         }
 
         public void Register<T>(T instance) where T : class
-            => this.services[typeof(T)] = new Lazy<object>(instance);
-
-        public void Register<T>(Func<T> factory) where T : class
-            => this.services[typeof(T)] = new Lazy<object>(() => factory());
+            => this.services[typeof(T)] = instance;
 
         public T Resolve<T>() where T : class
             => this.TryResolve(typeof(T), out var service) ? (T)service : throw new InvalidOperationException($"No service registered for {typeof(T).FullName}.");
 
         public bool TryResolve(Type type, out object service)
         {
-            service = this.services.TryGetValue(type, out var lazy) ? lazy.Value : null;
+            this.services.TryGetValue(type, out service);
             return service != null;
         }
     }
