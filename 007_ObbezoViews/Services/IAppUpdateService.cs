@@ -4,7 +4,7 @@ using Obbezo.Infraestructure.ViewModels;
 namespace Obbezo.Services
 {
     /// <summary>
-    /// Checks for a newer version of the app and installs it; handed in by the platform.
+    /// Checks for a newer version of the app and installs it.
     /// </summary>
     public interface IAppUpdateService
     {

@@ -20,10 +20,12 @@ namespace MiriNex
             ServerConfiguration.Init();
             DebugSettings.Apply();
             IdentityService.Init(new ObbezoServer());
+            var identityService = new IdentityService();
 
             provider.Register<IServerConfiguration>(ServerConfiguration.Current);
-            provider.Register<IIdentityService>(new IdentityService());
+            provider.Register<IIdentityService>(identityService);
             provider.Register<ILicenseAgreement>(new Services.LicenseAgreement());
+            provider.Register<IAppUpdateService>(new AppUpdateService("MiriNex", identityService));
         }
     }
 }

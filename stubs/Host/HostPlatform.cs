@@ -1,7 +1,7 @@
 // Stands in for the phone's Forms platform (Forms.Init and the renderers of 001's Android start):
-// sets up the platform services on a main loop, shows each page the app puts on screen (enabled,
-// appearing and disappearing), loads its web views over HTTP, and hands its alerts to whoever
-// answers them (the text UI or a test).
+// sets up the platform services and the app store on a main loop, shows each page the app puts on
+// screen (enabled, appearing and disappearing), loads its web views over HTTP, and hands its alerts
+// to whoever answers them (the text UI or a test).
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -10,6 +10,8 @@ using System.Net.Http;
 using System.Reflection;
 using System.Runtime.CompilerServices;
 using System.Threading;
+using Obbezo.Services;
+using SolviTro.Core.Infraestructure.PicoIoC;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
 
@@ -46,7 +48,7 @@ namespace Stubs.Host
 
         /// <summary>
         /// Sets up Forms on the main loop: Android platform services, phone idiom, system resources,
-        /// Xamarin.Essentials' main thread and the alert hook. Later calls do nothing.
+        /// the app store, Xamarin.Essentials' main thread and the alert hook. Later calls do nothing.
         /// </summary>
         public static void Init()
         {
@@ -68,6 +70,7 @@ namespace Stubs.Host
                 Device.Info = new HostDeviceInfo();
                 Device.SetIdiom(TargetIdiom.Phone);
                 DependencyService.Register<ISystemResourcesProvider, HostSystemResources>();
+                DependencyProvider.Current.Register<IAppStore>(new HostAppStore());
                 Xamarin.Essentials.MainThread.Context = loop;
                 MessagingCenter.Subscribe<Page, AlertArguments>(sync, Page.AlertSignalName, OnAlert);
                 loop.Idle += ShowPages;

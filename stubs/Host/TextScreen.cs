@@ -124,6 +124,7 @@ namespace Stubs.Host
         public static void Run(TextReader input, TextWriter output)
         {
             HostPlatform.UriOpened += uri => output.WriteLine($"(the phone opens {uri} in its browser)");
+            HostAppStore.UpdateRequested += version => output.WriteLine($"(the store updates the app to {version})");
             var busy = 1;
             new Thread(() =>
             {

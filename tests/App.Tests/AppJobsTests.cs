@@ -1,3 +1,5 @@
+using System;
+using System.Collections.Generic;
 using System.IO;
 using CyneRex.Security.Identity;
 using CyneRex.Server;
@@ -6,8 +8,10 @@ using MiriNex.Views;
 using MiriNex.Views.Panels;
 using MiriNex.Views.Resources;
 using Obbezo.Components.FacialRecognition.Panels;
+using Obbezo.Services;
 using Obbezo.Views;
 using SolviTro.Core.Infraestructure.PicoIoC;
+using Stubs.Host;
 using Stubs.Server;
 using Xunit;
 using AddUserText = Obbezo.Components.FacialRecognition.Views.Resources.AddUser;
@@ -165,6 +169,33 @@ namespace MiriNex.Tests
             Kiosk.Start(server);
             Kiosk.On<MainPage>();
             Assert.Contains(Role1MainPage.captionUserName + ": kiosco.qr", Kiosk.Screen());
+        }
+
+        [Fact]
+        public void NewerStoreVersion_ShowsTheUpdatePage_WhoseButtonReachesTheStore()
+        {
+            using var server = StubServer.Start();
+            IdentityService.Logout().Wait();
+            var updates = new List<Version>();
+            HostAppStore.UpdateRequested += updates.Add;
+            Environment.SetEnvironmentVariable("MIRINEX_STORE_VERSION", "99.0");
+            try
+            {
+                Kiosk.Start(server);
+                Kiosk.On<AppUpdate>();
+                Kiosk.Tap(Obbezo.Views.Resources.AppUpdate.UpdateNow);
+                Assert.Equal(new Version(99, 0), Assert.Single(updates));
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("MIRINEX_STORE_VERSION", null);
+                HostAppStore.UpdateRequested -= updates.Add;
+            }
+
+            // With no newer version the check leaves the usual flow on screen.
+            var app = Kiosk.Start(server);
+            DependencyProvider.Current.Resolve<IAppUpdateService>().VerifyAppUpdates(app).Wait();
+            Kiosk.On<Login>();
         }
     }
 }
