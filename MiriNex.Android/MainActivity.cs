@@ -19,7 +19,7 @@ namespace MiriNex.Droid
             // Loads the renderer's assembly, so Forms.Init finds its ExportRenderer.
             _ = typeof(CameraStreamRenderer);
             Xamarin.Forms.Forms.Init(this, savedInstanceState);
-            DependencyProvider.Initialize(new AppDependencyConfigurator());
+            DependencyProvider.Initialize(new AppDependencyConfigurator(), new AndroidDependencyInitializer(this));
             LoadApplication(new App());
         }
 

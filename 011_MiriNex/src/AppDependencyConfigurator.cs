@@ -1,5 +1,6 @@
 using SolviTro.Core.Infraestructure.PicoIoC;
 using Obbezo.Services;
+using Obbezo.Infraestructure.Imaging;
 using CyneRex.Security.Identity;
 using CyneRex.Server;
 using Obbezo.Views;
@@ -26,6 +27,7 @@ namespace MiriNex
             provider.Register<IIdentityService>(identityService);
             provider.Register<ILicenseAgreement>(new Services.LicenseAgreement());
             provider.Register<IAppUpdateService>(new AppUpdateService("MiriNex", identityService));
+            provider.Register<IImageResizer>(new ImageResizer());
         }
     }
 }

@@ -1,7 +1,7 @@
 // Stands in for the phone's Forms platform (Forms.Init and the renderers of 001's Android start):
-// sets up the platform services and the app store on a main loop, shows each page the app puts on
-// screen (enabled, appearing and disappearing), loads its web views over HTTP, and hands its alerts
-// to whoever answers them (the text UI or a test).
+// sets up the platform services, the app store and the phone's tone, screen lock and full screen on
+// a main loop, shows each page the app puts on screen (enabled, appearing and disappearing), loads
+// its web views over HTTP, and hands its alerts to whoever answers them (the text UI or a test).
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -10,7 +10,10 @@ using System.Net.Http;
 using System.Reflection;
 using System.Runtime.CompilerServices;
 using System.Threading;
+using Obbezo.Infraestructure.Audio;
+using Obbezo.Infraestructure.Power;
 using Obbezo.Services;
+using Obbezo.UI.Services;
 using SolviTro.Core.Infraestructure.PicoIoC;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
@@ -45,10 +48,15 @@ namespace Stubs.Host
 
         public static event Action<Uri> UriOpened;
         public static event Action Quit;
+        /// <summary>
+        /// What the phone does for the app, e.g. "beeps".
+        /// </summary>
+        public static event Action<string> PhoneActed;
 
         /// <summary>
         /// Sets up Forms on the main loop: Android platform services, phone idiom, system resources,
-        /// the app store, Xamarin.Essentials' main thread and the alert hook. Later calls do nothing.
+        /// the app store, tone, screen lock (a fresh one on each resolve) and full screen,
+        /// Xamarin.Essentials' main thread and the alert hook. Later calls do nothing.
         /// </summary>
         public static void Init()
         {
@@ -71,6 +79,9 @@ namespace Stubs.Host
                 Device.SetIdiom(TargetIdiom.Phone);
                 DependencyService.Register<ISystemResourcesProvider, HostSystemResources>();
                 DependencyProvider.Current.Register<IAppStore>(new HostAppStore());
+                DependencyProvider.Current.Register<IToneGenerator>(new HostToneGenerator());
+                DependencyProvider.Current.Register<ISleepLock>(() => new HostSleepLock());
+                DependencyProvider.Current.Register<IFullScreenActivator>(new HostFullScreen());
                 Xamarin.Essentials.MainThread.Context = loop;
                 MessagingCenter.Subscribe<Page, AlertArguments>(sync, Page.AlertSignalName, OnAlert);
                 loop.Idle += ShowPages;
@@ -141,6 +152,8 @@ namespace Stubs.Host
         }
 
         internal static void OnQuit() => Quit?.Invoke();
+
+        internal static void OnPhoneActed(string what) => PhoneActed?.Invoke(what);
 
         internal static void OnAnswered(HostAlert alert)
         {

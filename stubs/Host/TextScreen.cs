@@ -125,6 +125,7 @@ namespace Stubs.Host
         {
             HostPlatform.UriOpened += uri => output.WriteLine($"(the phone opens {uri} in its browser)");
             HostAppStore.UpdateRequested += version => output.WriteLine($"(the store updates the app to {version})");
+            HostPlatform.PhoneActed += what => output.WriteLine($"(the phone {what})");
             var busy = 1;
             new Thread(() =>
             {

@@ -386,6 +386,7 @@ namespace Stubs.Server
         private void Record(SeedSite site, Dictionary<string, string> worker, bool entering, bool granted, DateTimeOffset time, Session session, byte[] photo)
         {
             accessLog.Add(new Access(site.Id, worker["cod"], entering, granted, time, session.User.Name, photo));
+            if (photo != null) Log?.WriteLine($"foto {worker["cod"]}: {photo.Length} bytes");
             worker["f_ult_lec"] = time.UtcDateTime.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture);
             changes[worker] = ++changeCount;
         }

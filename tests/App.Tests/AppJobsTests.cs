@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Text.RegularExpressions;
 using CyneRex.Security.Identity;
 using CyneRex.Server;
 using MiriNex.Resources;
@@ -8,6 +9,7 @@ using MiriNex.Views;
 using MiriNex.Views.Panels;
 using MiriNex.Views.Resources;
 using Obbezo.Components.FacialRecognition.Panels;
+using Obbezo.Infraestructure.Imaging;
 using Obbezo.Services;
 using Obbezo.Views;
 using SolviTro.Core.Infraestructure.PicoIoC;
@@ -66,20 +68,26 @@ namespace MiriNex.Tests
         }
 
         [Fact]
-        public void BadgeScan_TakesAPhoto_WhenTheConfigAsksForIt()
+        public void BadgeScan_TakesAPhoto_WhenTheConfigAsksForIt_AndSendsItResized()
         {
             using var server = StubServer.Start();
+            var log = Kiosk.Log(server);
             Kiosk.LogIn(server, "kiosco.foto", "foto1234");
             Kiosk.Tap(Role1MainPage.cmdScan);
             Kiosk.Show("Q1002");
             Kiosk.Tap(AddUserText.cmdTakePhoto);
 
             Kiosk.On<PhotoBooth>();
-            Kiosk.Show("foto de Jorge");
+            var photo = Kiosk.Noise(1000);
+            Assert.True(new FileInfo(photo).Length > 160000);
+            Kiosk.ShowFile(photo);
             Kiosk.Tap("(tap area)");
             var result = Kiosk.On<ScanResult>();
             Assert.Equal("Jorge Martín Gil", result.WorkerName);
             Assert.NotNull(result.UserImage);
+            var sent = Regex.Match(log(), @"foto Q1002: (\d+) bytes");
+            Assert.True(sent.Success);
+            Assert.InRange(long.Parse(sent.Groups[1].Value), 128, 160000);
         }
 
         [Fact]
@@ -111,7 +119,8 @@ namespace MiriNex.Tests
             Kiosk.WaitUntil(() => Kiosk.Screen().Contains("Rostro no reconocido"));
 
             var user = (IFacialRecognitionUser)DependencyProvider.Current.Resolve<IIdentityService>().CurrentUser;
-            user.RegisterUserPicture("R2001", File.ReadAllBytes(Kiosk.Picture("foto de Elena"))).Wait();
+            var resizer = DependencyProvider.Current.Resolve<IImageResizer>();
+            user.RegisterUserPicture("R2001", resizer.Resize(File.ReadAllBytes(Kiosk.Picture("foto de Elena")), 160000, 40).Result).Wait();
             Kiosk.Tap(AddUserText.cmdTakePhoto);
             Kiosk.Show("foto de Elena");
             Kiosk.Tap("(tap area)");

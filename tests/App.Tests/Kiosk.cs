@@ -37,6 +37,8 @@ namespace MiriNex.Tests
     /// </summary>
     static class Kiosk
     {
+        static Page appeared;
+
         static Kiosk()
         {
             Environment.SetEnvironmentVariable("MIRINEX_DATA", Path.Combine(Path.GetTempPath(), "mirinex-app-tests-" + Guid.NewGuid().ToString("N")));
@@ -55,6 +57,7 @@ namespace MiriNex.Tests
             return Run(() =>
             {
                 var app = new App();
+                app.PageAppearing += (sender, page) => appeared = page;
                 app.SendStart();
                 return app;
             });
@@ -94,14 +97,16 @@ namespace MiriNex.Tests
 
         public static void Tap(string label) => Act("tap", label);
 
+        public static void Show(string text) => ShowFile(Picture(text));
+
         /// <summary>
         /// Holds the picture up once a camera on screen runs: one handling a reading is paused and
         /// would not see it.
         /// </summary>
-        public static void Show(string text)
+        public static void ShowFile(string path)
         {
             WaitFor(() => Shown(HostPlatform.VisiblePage).OfType<CameraStreamView>().FirstOrDefault(camera => !camera.Paused));
-            Assert.Null(TextScreen.Execute("show " + Picture(text), TextScreen.Read()));
+            Assert.Null(TextScreen.Execute("show " + path, TextScreen.Read()));
         }
 
         /// <summary>
@@ -111,7 +116,21 @@ namespace MiriNex.Tests
         public static string Picture(string text)
         {
             var matrix = new QRCodeWriter().encode(text, BarcodeFormat.QR_CODE, 120, 120);
-            int width = matrix.Width, height = matrix.Height, stride = (width * 3 + 3) & ~3;
+            return Bitmap(matrix.Width, matrix.Height, (x, y) => matrix[x, y] ? 0 : 255);
+        }
+
+        /// <summary>
+        /// A grey photo of noise, size by size pixels, which no JPEG makes small.
+        /// </summary>
+        public static string Noise(int size)
+        {
+            var random = new Random(size);
+            return Bitmap(size, size, (x, y) => random.Next(256));
+        }
+
+        static string Bitmap(int width, int height, Func<int, int, int> shade)
+        {
+            var stride = (width * 3 + 3) & ~3;
             var path = Path.Combine(Environment.GetEnvironmentVariable("MIRINEX_DATA"), Guid.NewGuid().ToString("N") + ".bmp");
             using (var file = new BinaryWriter(File.Create(path)))
             {
@@ -122,7 +141,7 @@ namespace MiriNex.Tests
                 {
                     var row = new byte[stride];
                     for (var x = 0; x < width; x++)
-                        row[3 * x] = row[3 * x + 1] = row[3 * x + 2] = (byte)(matrix[x, y] ? 0 : 255);
+                        row[3 * x] = row[3 * x + 1] = row[3 * x + 2] = (byte)shade(x, y);
                     file.Write(row);
                 }
             }
@@ -156,9 +175,10 @@ namespace MiriNex.Tests
         public static void WaitUntil(Func<bool> condition) => WaitFor(() => condition() ? "" : null);
 
         /// <summary>
-        /// The first T on the visible page, once there is one.
+        /// The first T on the visible page, once there is one and the page has appeared: what its
+        /// appearing queued on the main loop then runs before the test's next step.
         /// </summary>
-        public static T On<T>() where T : Element => WaitFor(() => Shown(HostPlatform.VisiblePage).OfType<T>().FirstOrDefault());
+        public static T On<T>() where T : Element => WaitFor(() => HostPlatform.VisiblePage == appeared ? Shown(appeared).OfType<T>().FirstOrDefault() : null);
 
         static IEnumerable<Element> Shown(Element element) => element == null || element is VisualElement visual && !visual.IsVisible
             ? Enumerable.Empty<Element>()

@@ -3,8 +3,8 @@ using System.Threading.Tasks;
 namespace Obbezo.Infraestructure.Imaging
 {
     /// <summary>
-    /// Recompresses a picture to at most maxOutputSize bytes; null when it cannot. Handed in by the
-    /// platform.
+    /// Recompresses a picture to at most maxOutputSize bytes; null when it cannot. ImageResizer does
+    /// it on every platform.
     /// </summary>
     public interface IImageResizer
     {
