@@ -79,14 +79,15 @@ namespace SolviTro.Components.CameraStream.Droid
           Trace.TraceWarning("Unable to cancel SetPreviewCallbackWithBuffer() - maybe camera was disposed prematurely? - " + ex.Message);
         }
 
+        // The event is set after disposed is 1, so the worker wakes up, sees the flag and leaves
+        // its loop before Join waits up to one second. The detector and the kept frame are freed
+        // only then, so a frame being decoded keeps them.
+        Interlocked.Exchange(ref frameEvent, null)?.Set();
+        Interlocked.Exchange(ref workerThread, null)?.Join(1000);
+
         Interlocked.Exchange(ref barcodeDetector, null)?.Release();
         if (frameData.IsValid)
           Java.Interop.JniObjectReference.Dispose(ref frameData);
-
-        // The event is set after disposed is 1, so the worker wakes up, sees the flag and leaves
-        // its loop before Join waits up to one second.
-        Interlocked.Exchange(ref frameEvent, null)?.Set();
-        Interlocked.Exchange(ref workerThread, null)?.Join(1000);
       }
     }
 
@@ -154,22 +155,30 @@ namespace SolviTro.Components.CameraStream.Droid
 
           if (frameData.IsValid)
           {
-            using (var imageBytes = WrapAsByteBuffer(frameData.Handle))
+            try
             {
-              var frame = new Frame.Builder()
-                              .SetImageData(imageBytes, parameters.PreviewSize.Width, parameters.PreviewSize.Height, (int)parameters.PreviewFormat)
-                              .Build();
-              // Only the first detected barcode is reported; any others in the same frame are
-              // ignored.
-              var barcodes = barcodeDetector.Detect(frame);
-
-              if (barcodes.Size() > 0)
+              using (var imageBytes = WrapAsByteBuffer(frameData.Handle))
               {
-                if (barcodes.ValueAt(0) is Barcode code)
+                var frame = new Frame.Builder()
+                                .SetImageData(imageBytes, parameters.PreviewSize.Width, parameters.PreviewSize.Height, (int)parameters.PreviewFormat)
+                                .Build();
+                // Only the first detected barcode is reported; any others in the same frame are
+                // ignored.
+                var barcodes = barcodeDetector.Detect(frame);
+
+                if (barcodes.Size() > 0)
                 {
-                  readingHandler?.Invoke(new QRReading(code.DisplayValue));
+                  if (barcodes.ValueAt(0) is Barcode code)
+                  {
+                    readingHandler?.Invoke(new QRReading(code.DisplayValue));
+                  }
                 }
               }
+            }
+            catch (System.Exception ex)
+            {
+              // The buffer below still goes back to the camera, so the next frame is decoded.
+              Trace.TraceWarning("Unable to decode the frame - " + ex.Message);
             }
 
             // This releases our handle on the native memory we got in INonMarshalingPreviewCallback.OnPreviewFrame; we need to
@@ -192,8 +201,7 @@ namespace SolviTro.Components.CameraStream.Droid
         }
         finally
         {
-          // This runs even when decoding throws, so one failed frame does not stop all later
-          // frames.
+          // This runs after every wake-up, so the next frame can be kept.
           processing = 0; // reset flag to allow for a new frame to be processed
         }
       }

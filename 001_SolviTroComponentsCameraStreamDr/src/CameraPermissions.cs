@@ -77,8 +77,8 @@ namespace SolviTro.Components.CameraStream.Droid
         if (requestCode == _requestCode && _canAccessCameraPending != null)
         {
           // TrySetResult ignores repeated results. An empty grantResults array, which Android
-          // sends when the request is cancelled, counts as granted because All returns true.
-          _canAccessCameraPending?.TrySetResult(grantResults.All(r => r == Permission.Granted));
+          // sends when the request is cancelled, counts as refused.
+          _canAccessCameraPending?.TrySetResult(grantResults.Length > 0 && grantResults.All(r => r == Permission.Granted));
         }
       }
     }

@@ -179,11 +179,17 @@ namespace SolviTro.Components.CameraStream.Droid
                     }
                 }
 
-                UpdateCameraAspectRatio();
+                // The view's scale is set on the main thread.
+                Application.SynchronizationContext.Post(_ => UpdateCameraAspectRatio(), null);
                 if (!Element.Paused)
                     CurrentCamera.StartPreview();
                 Element.OnCameraChanged();
-            });
+            }).Unwrap().ContinueWith(t =>
+            {
+                // A camera that fails to open or configure is reported and released.
+                Trace.TraceError($"Error opening camera: {t.Exception?.GetBaseException().Message}");
+                CurrentCamera = null;
+            }, TaskContinuationOptions.OnlyOnFaulted);
         }
 
         private void ConfigureCamera()
@@ -309,7 +315,7 @@ namespace SolviTro.Components.CameraStream.Droid
             catch (Exception e)
             {
                 Trace.TraceError($"Error setting flash: {e.Message}");
-                CurrentCameraParams = CurrentCamera.GetParameters();
+                CurrentCameraParams = CurrentCamera?.GetParameters();
             }
         }
 
@@ -413,13 +419,13 @@ namespace SolviTro.Components.CameraStream.Droid
             var mirrorCourrection = correctMirror ? false : CurrentCameraInfo.Facing == Android.Hardware.CameraFacing.Front;
             // No need to correct anything
             if (rotationCorrection == 0 && !mirrorCourrection) return jpegBytes;
-            var bitmap = global::Android.Graphics.BitmapFactory.DecodeByteArray(jpegBytes, 0, jpegBytes.Length);
+            using var bitmap = global::Android.Graphics.BitmapFactory.DecodeByteArray(jpegBytes, 0, jpegBytes.Length);
             using (var m = new global::Android.Graphics.Matrix())
             {
                 m.PreRotate(rotationCorrection);
                 if (mirrorCourrection)
                     m.PostScale(-1f, 1f);
-                var bm = global::Android.Graphics.Bitmap.CreateBitmap(bitmap, 0, 0, bitmap.Width, bitmap.Height, m, false);
+                using var bm = global::Android.Graphics.Bitmap.CreateBitmap(bitmap, 0, 0, bitmap.Width, bitmap.Height, m, false);
                 using (var memoryStream = new System.IO.MemoryStream())
                 {
                     bm.Compress(Bitmap.CompressFormat.Jpeg, 90, memoryStream);
@@ -446,9 +452,10 @@ namespace SolviTro.Components.CameraStream.Droid
         public void OnActivityResumed(Activity activity)
         {
             Trace.TraceInformation("Activity resumed");
-            if (Element.QREnabled && CurrentCamera is Camera camera)
+            if (CurrentCamera is Camera camera)
             {
-                Decoder = BarcodeDecoder.Create(Context, camera, OnQRReading);
+                if (Element.QREnabled)
+                    Decoder = BarcodeDecoder.Create(Context, camera, OnQRReading);
                 camera.StartPreview();
             }
         }

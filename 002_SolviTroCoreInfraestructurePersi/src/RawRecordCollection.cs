@@ -6,7 +6,7 @@ namespace SolviTro.Core.Infraestructure.Persistance
 {
     /// <summary>
     /// Pairs one reader with an optional writer over the same files. A read-only collection has no
-    /// writer, so Append and Flush throw InvalidOperationException.
+    /// writer, so Append, Flush and setting a record throw InvalidOperationException.
     /// </summary>
     public class RawRecordCollection : IDisposable
     {
@@ -23,7 +23,15 @@ namespace SolviTro.Core.Infraestructure.Persistance
             this.reader = new RawRecordReader(fileNames);
             if (!readOnly)
             {
-                this.writer = new RawRecordWriter(fileNames);
+                try
+                {
+                    this.writer = new RawRecordWriter(fileNames);
+                }
+                catch
+                {
+                    this.reader.Dispose();
+                    throw;
+                }
             }
         }
 
@@ -34,7 +42,12 @@ namespace SolviTro.Core.Infraestructure.Persistance
         public byte[] this[int index]
         {
             get => this.reader[index];
-            set => this.writer?.Set(index, value);
+            set
+            {
+                (this.writer ?? throw new InvalidOperationException("Collection is read only.")).Set(index, value);
+                this.writer.Flush();
+                this.reader.Invalidate();
+            }
         }
 
         /// <summary>
@@ -53,8 +66,9 @@ namespace SolviTro.Core.Infraestructure.Persistance
         public int Append(byte[] data)
         {
             var r = (this.writer ?? throw new InvalidOperationException("Collection is read only.")).Append(data);
-            // The reader caches Count and DataLength, so they are dropped after every append and
-            // recomputed on next use.
+            // The written bytes reach the files, and the reader's cached Count and DataLength are
+            // dropped, after every append, so the new record is counted and readable at once.
+            this.writer.Flush();
             this.reader.Invalidate();
 
             return r;

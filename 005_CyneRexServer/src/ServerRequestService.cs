@@ -272,8 +272,8 @@ namespace CyneRex.Server
                 // give a null MethodParams.
                 param = new RequestMessage(methodName, parameters?.GetValues().Select(p => new RequestArgument(p)).ToArray());
             }
-            // The JSON is sent unescaped as the single form field json_input.
-            return $"json_input={JsonConvert.SerializeObject(param, settings)}";
+            // The JSON is sent escaped as the single form field json_input.
+            return $"json_input={Uri.EscapeDataString(JsonConvert.SerializeObject(param, settings))}";
         }
 
         public string BuildRequest(IRequestMessage message, JsonSerializerSettings? settings = null)
@@ -281,7 +281,7 @@ namespace CyneRex.Server
             if (message == null) { throw new ArgumentNullException(nameof(message)); }
 
             settings ??= SerializationSettings;
-            return $"json_input={JsonConvert.SerializeObject(message, settings)}";
+            return $"json_input={Uri.EscapeDataString(JsonConvert.SerializeObject(message, settings))}";
         }
 
         public bool IsValidPayload([NotNullWhen(returnValue:true)] string? payload)
@@ -289,8 +289,9 @@ namespace CyneRex.Server
             if (payload == null || payload.Length == 0) { return false; }
             if (payload.StartsWith("json_input=", StringComparison.InvariantCultureIgnoreCase))
             {
-                // 11 is the length of "json_input=", so only the JSON that follows is checked.
-                payload = payload.Substring(11);
+                // 11 is the length of "json_input=", so only the escaped JSON that follows is
+                // checked.
+                payload = Uri.UnescapeDataString(payload.Substring(11));
             }
 
             return payload.IsValidJson();

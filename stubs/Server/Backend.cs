@@ -169,8 +169,8 @@ namespace Stubs.Server
         {
             var text = body ?? string.Empty;
             if (text.StartsWith("json_input=", StringComparison.OrdinalIgnoreCase)) text = text.Substring(11);
-            // A form-encoded body is taken too, though the app sends the JSON as is.
-            if (!text.TrimStart().StartsWith("{")) text = WebUtility.UrlDecode(text);
+            // The field is form-encoded, as the app sends it.
+            text = WebUtility.UrlDecode(text);
             JsonObject root;
             try { root = JsonNode.Parse(text, new JsonNodeOptions { PropertyNameCaseInsensitive = true }) as JsonObject; }
             catch (JsonException) { root = null; }

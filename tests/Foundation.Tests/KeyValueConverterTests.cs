@@ -1,6 +1,7 @@
 using CyneRex.Server.Infraestructure;
 using Newtonsoft.Json;
 using SolviTro.Core.Extensions;
+using System;
 using System.Collections.Generic;
 using Xunit;
 
@@ -21,6 +22,29 @@ namespace Foundation.Tests
         {
             [JsonConverter(typeof(ObbezoKeyValuePairJsonConverter), "k", "v")]
             public object results { get; set; }
+        }
+
+        private class Argument
+        {
+            [JsonConverter(typeof(ObbezoKeyValuePairJsonConverter))]
+            public object V { get; set; }
+        }
+
+        private class ArgumentV2
+        {
+            [JsonConverter(typeof(ObbezoKeyValuePairJsonConverterV2))]
+            public object V { get; set; }
+        }
+
+        private class Pairs
+        {
+            [JsonConverter(typeof(ObbezoKeyValuePairJsonConverter))]
+            public Dictionary<string, string> V { get; set; }
+        }
+
+        private class Dated
+        {
+            public DateTime When { get; set; }
         }
 
         private class FieldReply
@@ -58,6 +82,18 @@ namespace Foundation.Tests
             Assert.Equal(2, pairs.Length);
             Assert.Equal("C1", reply.results.Find<string, string>("cod"));
             Assert.Equal("7", reply.results.Find<string, string>("suj"));
+        }
+
+        [Fact]
+        public void DatesAndStringPairsAreWrittenAsEntries()
+        {
+            var dated = new Dated { When = new DateTime(2024, 1, 2, 3, 4, 5, DateTimeKind.Utc) };
+            Assert.Equal(@"{""V"":[{""k"":""When"",""v"":""2024-01-02T03:04:05Z""}]}", JsonConvert.SerializeObject(new Argument { V = dated }));
+            Assert.Equal(@"{""V"":[{""k"":""When"",""v"":""2024-01-02T03:04:05Z""}]}", JsonConvert.SerializeObject(new ArgumentV2 { V = dated }));
+
+            var json = JsonConvert.SerializeObject(new Pairs { V = new Dictionary<string, string> { ["cod"] = "Q1", ["ide"] = "12" } });
+            Assert.Equal(@"{""V"":[{""k"":""cod"",""v"":""Q1""},{""k"":""ide"",""v"":""12""}]}", json);
+            Assert.Equal("12", JsonConvert.DeserializeObject<Pairs>(json).V["ide"]);
         }
 
         [Fact]

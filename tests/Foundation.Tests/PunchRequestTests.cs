@@ -5,6 +5,7 @@ using ServiceDefinitions.Server;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Net;
 using Xunit;
 
 namespace Foundation.Tests
@@ -25,7 +26,7 @@ namespace Foundation.Tests
         private static (JObject message, Dictionary<string, JToken> parameters, Dictionary<string, JToken> fields) Parse(string body)
         {
             Assert.StartsWith("json_input=", body);
-            var message = JsonConvert.DeserializeObject<JObject>(body.Substring(11), new JsonSerializerSettings { DateParseHandling = DateParseHandling.None });
+            var message = JsonConvert.DeserializeObject<JObject>(WebUtility.UrlDecode(body.Substring(11)), new JsonSerializerSettings { DateParseHandling = DateParseHandling.None });
             Dictionary<string, JToken> ToDictionary(IEnumerable<JToken> arguments) => arguments.ToDictionary(a => (string)a["k"], a => a["v"] ?? a["values"]);
             var parameters = ToDictionary(message["methodParams"]);
             return (message, parameters, ToDictionary(parameters["campos_a_enviar"][0]));
@@ -71,7 +72,7 @@ namespace Foundation.Tests
                 Session = "S2",
                 ConfigFile = ConfigFile,
                 Company = new CompanyDetails { Cod = "C9", Elem = "E9" },
-                Timestamp = new DateTimeOffset(2024, 1, 2, 3, 4, 5, TimeSpan.Zero),
+                Timestamp = new DateTimeOffset(2024, 1, 2, 3, 4, 5, TimeSpan.FromHours(1)),
                 Location = new UserLocation(40.5, -3.7),
                 ConfirmationInfo = 1
             });
@@ -79,6 +80,8 @@ namespace Foundation.Tests
             var (message, _, fields) = Parse(body);
             Assert.Equal("enviar_datos_time", (string)message["methodName"]);
             Assert.Equal("C9", (string)fields["cod"]);
+            // The offset's plus sign reaches the server as it is.
+            Assert.Equal("2024-01-02T03:04:05.0000000+01:00", (string)fields["fechahora_lectura"]);
             Assert.Equal("salida", (string)fields["direccion_lectura"]);
             Assert.Equal("0", (string)fields["estado"]);
             Assert.Equal(40.5, (double)fields["lat"]);

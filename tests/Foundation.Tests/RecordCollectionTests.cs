@@ -15,7 +15,7 @@ namespace Foundation.Tests
             {
                 Assert.Equal(0, records.Append("first"));
                 Assert.Equal(1, records.Append("second"));
-                records.Flush();
+                // Appended records are counted and read back before any flush.
                 Assert.Equal(2, records.Count);
                 Assert.Equal("first", records[0]);
                 Assert.Equal("second", records[1]);

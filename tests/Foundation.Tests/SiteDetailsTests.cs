@@ -47,6 +47,8 @@ namespace Foundation.Tests
             Assert.Null(unknown.UserData);
 
             Assert.Null(site.VerifyAccessForQR(" ", isEntering: true));
+            // A site whose worker list never came is denied like an unknown worker.
+            Assert.False(new SiteDetails().VerifyAccessForID("12345K", isEntering: true).Granted);
         }
 
         [Fact]

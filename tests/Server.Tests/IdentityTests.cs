@@ -17,7 +17,9 @@ namespace Server.Tests
             Assert.True((await Login<IRole1User>("kiosco.foto", "foto1234")).ConfigFile.PhotoRequired);
             Assert.True((await Login<IRole1User>("kiosco.rek", "rek1234")).ConfigFile.FacialRecognition);
             Assert.True((await Login<IRole0User>("control.obras", "obras1234")).ConfigFile.AuditAdmin);
+            // Its menu has no fields to send back, so neither photo nor face is asked for.
             var worker = await Login<IRole2User>("mgarcia", "mg1234");
+            Assert.False(worker.ConfigFile.PhotoRequired || worker.ConfigFile.FacialRecognition);
 
             IdentityService.Init(new ObbezoServer());
             var restored = Assert.IsAssignableFrom<IRole2User>(new IdentityService().CurrentUser);

@@ -56,7 +56,8 @@ namespace CyneRex.Server.Infraestructure
                 return type.IsPrimitive
                   || type.IsEnum
                   || type.Equals(typeof(string))
-                  || type.Equals(typeof(decimal));
+                  || type.Equals(typeof(decimal))
+                  || type.Equals(typeof(DateTime));
             }
 
             // Nulls and simple values are written as plain JSON, which also ends the recursion for
@@ -64,6 +65,19 @@ namespace CyneRex.Server.Infraestructure
             if (objectToSerialize == null || IsSimple(objectToSerialize.GetType()))
             {
                 serializer.Serialize(writer, objectToSerialize);
+                return;
+            }
+
+            // A string pair, such as a string dictionary's entry, is one {key, value} object, as
+            // parse2 reads it back.
+            if (objectToSerialize is KeyValuePair<string, string> pair)
+            {
+                writer.WriteStartObject();
+                writer.WritePropertyName(KeyName);
+                writer.WriteValue(pair.Key);
+                writer.WritePropertyName(ValueName);
+                writer.WriteValue(pair.Value);
+                writer.WriteEndObject();
                 return;
             }
 

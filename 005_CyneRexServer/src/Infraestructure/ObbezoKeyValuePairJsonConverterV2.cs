@@ -247,7 +247,7 @@ namespace CyneRex.Server.Infraestructure
                 return IsSimple(type.GetGenericArguments()[0]);
             }
 
-            return type.IsPrimitive || type.IsEnum || type.Equals(typeof(string)) || type.Equals(typeof(decimal));
+            return type.IsPrimitive || type.IsEnum || type.Equals(typeof(string)) || type.Equals(typeof(decimal)) || type.Equals(typeof(DateTime));
         }
     }
 }

@@ -61,8 +61,8 @@ namespace CyneRex.Server.Transport
                 // Photo and face-check flags come only from the first menu's fields to send back,
                 // and matching ignores case. With no menus, or a null field list, the flag stays
                 // false.
-                response.PhotoRequired = menus.FirstOrDefault()?.campos_a_enviar_de_vuelta.Any(c => String.Equals(c, "foto", StringComparison.OrdinalIgnoreCase)) == true;
-                response.FacialRecognition = menus.FirstOrDefault()?.campos_a_enviar_de_vuelta.Any(c => String.Equals(c, "rek", StringComparison.OrdinalIgnoreCase)) == true;
+                response.PhotoRequired = menus.FirstOrDefault()?.campos_a_enviar_de_vuelta?.Any(c => String.Equals(c, "foto", StringComparison.OrdinalIgnoreCase)) == true;
+                response.FacialRecognition = menus.FirstOrDefault()?.campos_a_enviar_de_vuelta?.Any(c => String.Equals(c, "rek", StringComparison.OrdinalIgnoreCase)) == true;
                 // Audit admin is on only when the first menu has a permission value greater than
                 // zero. A missing value or zero gives false.
                 response.AuditAdmin = menus.FirstOrDefault()?.b_permiso_admin_auditorias is int permiso ? (permiso > 0) : false;

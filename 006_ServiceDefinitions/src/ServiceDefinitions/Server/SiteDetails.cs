@@ -98,8 +98,8 @@ namespace ServiceDefinitions.Server
                         .ToArray());
                 return bldr.ToString();
             }
-            // Users is not null-checked here, unlike in UserForCod.
-            return Users.Where(IsSameId);
+            // No user list yields no users, as in UserForCod.
+            return Users?.Where(IsSameId) ?? Enumerable.Empty<Dictionary<string, string>>();
         }
 
         /// <summary>
