@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.IO;
 using System.Text.RegularExpressions;
 using CyneRex.Security.Identity;
@@ -56,6 +57,10 @@ namespace MiriNex.Tests
             using var server = StubServer.Start();
             var log = Kiosk.Log(server);
             Kiosk.LogIn(server, "kiosco.qr", "qr1234");
+            // The flow changes the screen on the main thread only.
+            var model = (INotifyPropertyChanged)Kiosk.On<MainPage>().BindingContext;
+            var offMainThread = false;
+            Kiosk.Run(() => model.PropertyChanged += (s, e) => offMainThread |= !HostPlatform.Loop.IsLoopThread);
             Kiosk.Tap(Role1MainPage.cmdScan);
 
             Kiosk.Show("Q1001");
@@ -65,6 +70,7 @@ namespace MiriNex.Tests
             Kiosk.On<QRStart>();
             Assert.Contains("enviar_datos_time: ok", log());
             Kiosk.WaitUntil(() => log().Contains("wstime: Q1001 1"));
+            Assert.False(offMainThread);
         }
 
         [Fact]

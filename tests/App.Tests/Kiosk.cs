@@ -158,15 +158,8 @@ namespace MiriNex.Tests
         {
             for (var i = 0; i < 1500; i++)
             {
-                try
-                {
-                    if (Run(value) is T found)
-                        return found;
-                }
-                catch (InvalidOperationException)
-                {
-                    // The QR flow changes the page from another thread; look again.
-                }
+                if (Run(value) is T found)
+                    return found;
                 Thread.Sleep(20);
             }
             throw new TimeoutException("The app did not get there:" + Environment.NewLine + Screen());

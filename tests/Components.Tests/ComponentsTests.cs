@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using Obbezo.Components.FacialRecognition.ViewModels;
@@ -7,6 +8,7 @@ using Obbezo.Components.QRScanner.Views;
 using ServiceDefinitions.Server;
 using SolviTro.Components.CameraStream.Controls;
 using SolviTro.Core.Extensions;
+using SolviTro.Core.Infraestructure;
 using Stubs.Host;
 using Stubs.Server;
 using Xamarin.Essentials;
@@ -19,13 +21,13 @@ namespace Components.Tests
     {
         const string NoData = "No hay datos disponibles";
 
-        static (EmployeeAccessScannerViewModel model, List<Dictionary<string, string>> readings) ScannerOnScreen(SiteScreen site)
+        static (EmployeeAccessScannerViewModel model, List<Dictionary<string, string>> readings) ScannerOnScreen(CachedProperty<SiteDetails> siteDetailsStorage)
         {
             var readings = new List<Dictionary<string, string>>();
             var model = Phone.Run(() =>
             {
                 Application.Current.MainPage = new NavigationPage(new ContentPage());
-                var scanner = new EmployeeAccessScannerViewModel(Application.Current.MainPage.Navigation, site.SiteDetailsStorage) { OnUserReading = readings.Add };
+                var scanner = new EmployeeAccessScannerViewModel(Application.Current.MainPage.Navigation, siteDetailsStorage) { OnUserReading = readings.Add };
                 Application.Current.MainPage.Navigation.PushAsync(new GenericUserScannerPage(scanner));
                 return scanner;
             });
@@ -40,7 +42,7 @@ namespace Components.Tests
             Phone.Start(server, "kiosco.qr", "qr1234");
             var site = Phone.Run(() => new SiteScreen());
             Phone.WaitUntil(() => site.Data != null);
-            var (model, readings) = ScannerOnScreen(site);
+            var (model, readings) = ScannerOnScreen(site.SiteDetailsStorage);
             // The scanner opens on the camera its model prefers (front, by default).
             Assert.Equal(CameraFacing.Front, Phone.Run(() => ((CameraStreamView)model.ScannerView).CameraFacing));
             var errors = new List<string>();
@@ -62,13 +64,29 @@ namespace Components.Tests
         }
 
         [Fact]
+        public void QRReading_WhoseSiteDataFailsToLoad_ShowsTheError_AndTheCameraGoesOn()
+        {
+            using var server = StubServer.Start();
+            Phone.Start(server, "kiosco.qr", "qr1234");
+            var storage = new CachedProperty<SiteDetails>(new CachedPropertyDetails<SiteDetails> { DataFactory = (current, forced) => throw new IOException("Sin espacio") });
+            var (model, readings) = ScannerOnScreen(storage);
+            var errors = new List<string>();
+            model.PropertyChanged += (s, e) => { if (e.PropertyName == nameof(model.ErrorMessage)) errors.Add(model.ErrorMessage); };
+
+            Phone.Show("Q1001.png");
+            Assert.Empty(readings);
+            Assert.Equal(new[] { "Sin espacio", null }, errors);
+            Assert.False(Phone.Run(() => ((CameraStreamView)model.ScannerView).Paused));
+        }
+
+        [Fact]
         public void SeveralMatches_OpenTheWorkerProfileSelector_AndThePickReachesTheHandler()
         {
             using var server = StubServer.Start();
             Phone.Start(server, "kiosco.qr", "qr1234");
             var site = Phone.Run(() => new SiteScreen());
             Phone.WaitUntil(() => site.Data != null);
-            var (model, readings) = ScannerOnScreen(site);
+            var (model, readings) = ScannerOnScreen(site.SiteDetailsStorage);
 
             Phone.Run(() =>
             {
@@ -78,6 +96,14 @@ namespace Components.Tests
             });
             var selector = Phone.WaitFor(() => HostPlatform.VisiblePage as WorkerProfileSelector);
             Assert.Equal(2, selector.Profiles.Count);
+            // IDs entered while the pick is pending are dropped, the second as the first.
+            Phone.Run(() =>
+            {
+                model.ManualEntry = "Q1001";
+                model.ValidateManualId.Execute(null);
+                model.ManualEntry = "Q1001";
+                model.ValidateManualId.Execute(null);
+            });
             Phone.Run(() => selector.Selected = selector.Profiles[1]);
 
             Phone.WaitUntil(() => readings.Count == 1);

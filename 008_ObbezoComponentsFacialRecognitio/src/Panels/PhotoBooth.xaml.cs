@@ -51,9 +51,9 @@ namespace Obbezo.Components.FacialRecognition.Panels
             if( this.ImageCaptured == null )
                 return;
 
-            // The flag is set to 1 and never reset, so only the first shutter press in this
-            // panel's lifetime captures; later presses, including ones during an ongoing capture,
-            // do nothing.
+            // The flag is set to 1 and reset only when the capture fails, so only the first
+            // successful shutter press in this panel's lifetime captures; later presses, including
+            // ones during an ongoing capture, do nothing.
             if( Interlocked.Exchange( ref this.photoTaken, 1 ) == 0 )
             {
                 try
@@ -66,6 +66,7 @@ namespace Obbezo.Components.FacialRecognition.Panels
                 }
                 catch( Exception )
                 {
+                    Interlocked.Exchange( ref this.photoTaken, 0 );
                 }
             }
         }

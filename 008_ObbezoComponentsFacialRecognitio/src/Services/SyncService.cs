@@ -32,7 +32,7 @@ namespace Obbezo.Components.FacialRecognition.Services
                     throw new ArgumentNullException(nameof(userCode));
 
                 var numericUserCode = userCode.Substring(1).Trim(new []{'.', ','}).ParseAsBase36();
-                var exitSource = new CancellationTokenSource();
+                using var exitSource = new CancellationTokenSource();
 
                 using (var ws = new ClientWebSocket())
                 {

@@ -103,12 +103,12 @@ namespace Obbezo.Components.QRScanner.Controls {
 		}
 		private void BuildScanner() {
 			scanner = new ZXingScannerView();
-			scanner.ScanResultCommand = new Command(() => {
+			scanner.ScanResultCommand = new Command<ZXing.Result>(result => {
 				MainThread.BeginInvokeOnMainThread(async () => {
 					if (OnQRReading != null) {
-						// Reads scanner.Result when the queued call runs, so a scanner rebuilt or
-						// read again in the meantime supplies its own result.
-						await OnQRReading(new QRReading(scanner.Result.Text));
+						// The result comes with the command, so a scanner rebuilt or read again
+						// before the queued call runs does not change it.
+						await OnQRReading(new QRReading(result.Text));
 					}
 				});
 			});

@@ -273,21 +273,32 @@ namespace Obbezo.Components.QRScanner.ViewModels
 
                 lastReading = new LastReading(result);
                 toneGenerator?.Beep();
-                // The camera is paused while the reading is handled. If the handler throws, Paused
-                // is never reset to false.
+                // The camera is paused while the reading is handled. A failure is shown like a
+                // reading without data, and the camera goes on either way.
                 scanner.Paused = true;
-                await HandleReadingForQR(result.DisplayText);
-                scanner.Paused = false;
+                try
+                {
+                    await HandleReadingForQR(result.DisplayText);
+                }
+                catch (Exception e)
+                {
+                    await HandleError(e);
+                }
+                finally
+                {
+                    scanner.Paused = false;
+                }
             }
         }
 
         private async Task InternalHandleReadingForUsers(Dictionary<string, string>[] userData)
         {
+            // Only one reading is processed at a time; a reading that arrives while another is in
+            // progress is dropped, not queued.
+            var handling = Interlocked.Exchange(ref _isHandling, 1) == 0;
             try
             {
-                // Only one reading is processed at a time; a reading that arrives while another is
-                // in progress is dropped, not queued.
-                if (Interlocked.Exchange(ref _isHandling, 1) == 0)
+                if (handling)
                 {
                     if (userData != null)
                     {
@@ -311,9 +322,12 @@ namespace Obbezo.Components.QRScanner.ViewModels
             }
             finally
             {
-                // The flag is reset even when this call lost the exchange. A dropped call can
-                // therefore clear it while another is still in progress.
-                _isHandling = 0;
+                // Only the call that took the flag clears it, so a dropped call leaves the one in
+                // progress alone.
+                if (handling)
+                {
+                    _isHandling = 0;
+                }
             }
         }
     }

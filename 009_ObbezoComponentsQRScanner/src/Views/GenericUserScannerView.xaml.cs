@@ -26,6 +26,7 @@ namespace Obbezo.Components.QRScanner.Views
 
 		protected override void OnParentSet()
 		{
+			base.OnParentSet();
 			// Attaching to a parent counts as appearing; detaching counts as disappearing.
 			if (Parent != null) OnAppearing();
 			else this.OnDisappearing();

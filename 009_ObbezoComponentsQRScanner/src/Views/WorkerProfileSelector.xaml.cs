@@ -56,9 +56,9 @@ namespace Obbezo.Components.QRScanner.Views
         protected override void OnDisappearing()
         {
             base.OnDisappearing();
-            // Any way of leaving the page, including back navigation, completes Show; the result
-            // is null when nothing was picked.
-            Completion.SetResult(Selected?.UserData);
+            // The first time the page is left, in any way including back navigation, completes
+            // Show; the result is null when nothing was picked.
+            Completion.TrySetResult(Selected?.UserData);
         }
     }
 }

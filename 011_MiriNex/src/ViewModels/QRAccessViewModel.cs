@@ -70,13 +70,13 @@ namespace MiriNex.ViewModels
             {
                 userData = userData
             };
-            // A missing config or an unset flag counts as no photo required. The send then runs in
-            // the background without a picture.
+            // A missing config or an unset flag counts as no photo required. The send is then
+            // queued on the main thread without a picture.
             if (User.ConfigFile?.PhotoRequired == true)
             {
                 MainContents = new PhotoInstructions(new PhotoInstructionsViewModel() { IRMode = false, Continue = TakePhoto });
             }
-            else Task.Run(async () => { await OnSend(); });            
+            else Device.BeginInvokeOnMainThread(async () => { await OnSend(); });            
         }
 
         protected Task OnTakePicture()
