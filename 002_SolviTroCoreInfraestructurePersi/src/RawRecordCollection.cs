@@ -45,8 +45,7 @@ namespace SolviTro.Core.Infraestructure.Persistance
             set
             {
                 (this.writer ?? throw new InvalidOperationException("Collection is read only.")).Set(index, value);
-                this.writer.Flush();
-                this.reader.Invalidate();
+                this.Flush();
             }
         }
 
@@ -68,8 +67,7 @@ namespace SolviTro.Core.Infraestructure.Persistance
             var r = (this.writer ?? throw new InvalidOperationException("Collection is read only.")).Append(data);
             // The written bytes reach the files, and the reader's cached Count and DataLength are
             // dropped, after every append, so the new record is counted and readable at once.
-            this.writer.Flush();
-            this.reader.Invalidate();
+            this.Flush();
 
             return r;
         }
